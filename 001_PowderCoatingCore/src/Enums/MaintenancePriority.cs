@@ -1,0 +1,12 @@
+namespace PowderCoating.Core.Enums;
+
+/// <summary>
+/// Ordered by urgency, so comparing values ranks priority.
+/// </summary>
+public enum MaintenancePriority
+{
+    Low = 0,
+    Normal = 1,
+    High = 2,
+    Critical = 3
+}

@@ -1,0 +1,8 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace PowderCoating.Infrastructure.Migrations
+{
+    public partial class AddRefundStoreCreditLink : Migration
+    {
+    }
+}

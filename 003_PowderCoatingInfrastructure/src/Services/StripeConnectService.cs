@@ -1,0 +1,196 @@
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Logging;
+using PowderCoating.Application.Interfaces;
+using PowderCoating.Core.Enums;
+using PowderCoating.Core.Interfaces;
+using Stripe;
+
+namespace PowderCoating.Infrastructure.Services;
+
+public class StripeConnectService : IStripeConnectService
+{
+    private readonly IConfiguration _configuration;
+    private readonly IUnitOfWork _unitOfWork;
+    private readonly ILogger<StripeConnectService> _logger;
+
+    private string SecretKey => _configuration["Stripe:Connect:SecretKey"]!;
+    private string ConnectClientId => _configuration["Stripe:Connect:ConnectClientId"]!;
+
+    public StripeConnectService(
+        IConfiguration configuration,
+        IUnitOfWork unitOfWork,
+        ILogger<StripeConnectService> logger)
+    {
+        _configuration = configuration;
+        _unitOfWork = unitOfWork;
+        _logger = logger;
+    }
+
+    public string GetOAuthUrl(int companyId, string redirectUri)
+    {
+        var state = companyId.ToString();
+        return $"https://connect.stripe.com/oauth/authorize" +
+               $"?response_type=code" +
+               $"&client_id={ConnectClientId}&scope=read_write" +
+               $"&redirect_uri={Uri.EscapeDataString(redirectUri)}&state={state}";
+    }
+
+    public async Task<(bool Success, string? Error)> HandleOAuthCallbackAsync(string code, int companyId)
+    {
+        try
+        {
+            var service = new OAuthTokenService(new StripeClient(SecretKey));
+            var response = await service.CreateAsync(new OAuthTokenCreateOptions
+            {
+                GrantType = "authorization_code",
+                Code = code
+            });
+
+            var company = await _unitOfWork.Companies.GetByIdAsync(companyId);
+            if (company == null)
+                return (false, "Company not found.");
+
+            company.StripeAccountId = response.StripeUserId;
+            company.StripeConnectStatus = StripeConnectStatus.Connected;
+            company.UpdatedAt = DateTime.UtcNow;
+            await _unitOfWork.Companies.UpdateAsync(company);
+            await _unitOfWork.CompleteAsync();
+
+            _logger.LogInformation(
+                "Company {CompanyId} connected Stripe account {AccountId}",
+                companyId, response.StripeUserId);
+
+            return (true, null);
+        }
+        catch (StripeException ex)
+        {
+            _logger.LogError(ex, "Stripe OAuth error for company {CompanyId}", companyId);
+            return (false, ex.StripeError?.Message ?? ex.Message);
+        }
+    }
+
+    public async Task<(bool Success, string? Error)> DisconnectAsync(int companyId)
+    {
+        try
+        {
+            var company = await _unitOfWork.Companies.GetByIdAsync(companyId);
+            if (company == null)
+                return (false, "Company not found.");
+
+            if (!string.IsNullOrEmpty(company.StripeAccountId))
+            {
+                var service = new OAuthTokenService(new StripeClient(SecretKey));
+                await service.DeauthorizeAsync(new OAuthDeauthorizeOptions
+                {
+                    ClientId = ConnectClientId,
+                    StripeUserId = company.StripeAccountId
+                });
+            }
+
+            company.StripeAccountId = null;
+            company.StripeConnectStatus = StripeConnectStatus.Disconnected;
+            company.UpdatedAt = DateTime.UtcNow;
+            await _unitOfWork.Companies.UpdateAsync(company);
+            await _unitOfWork.CompleteAsync();
+
+            _logger.LogInformation("Company {CompanyId} disconnected Stripe account", companyId);
+            return (true, null);
+        }
+        catch (StripeException ex)
+        {
+            _logger.LogError(ex, "Stripe disconnect error for company {CompanyId}", companyId);
+            return (false, ex.StripeError?.Message ?? ex.Message);
+        }
+    }
+
+    public async Task<(bool Success, string? ClientSecret, string? PaymentIntentId, string? Error)>
+        CreatePaymentIntentAsync(
+            string connectedAccountId,
+            decimal invoiceTotal,
+            decimal surchargeAmount,
+            string currency,
+            string customerEmail,
+            string invoiceNumber,
+            int invoiceId)
+    {
+        try
+        {
+            var chargeAmountInCents = (long)Math.Round((invoiceTotal + surchargeAmount) * 100m, MidpointRounding.AwayFromZero);
+
+            var options = new PaymentIntentCreateOptions
+            {
+                Amount = chargeAmountInCents,
+                Currency = currency.ToLower(),
+                ReceiptEmail = customerEmail,
+                Description = $"Invoice {invoiceNumber}",
+                Metadata = new Dictionary<string, string>
+                {
+                    { "invoice_id", invoiceId.ToString() },
+                    { "invoice_number", invoiceNumber },
+                    { "surcharge_amount", surchargeAmount.ToString("F2") }
+                },
+                AutomaticPaymentMethods = new PaymentIntentAutomaticPaymentMethodsOptions
+                {
+                    Enabled = true
+                }
+            };
+
+            var service = new PaymentIntentService(new StripeClient(SecretKey));
+            var requestOptions = new RequestOptions { StripeAccount = connectedAccountId };
+            var paymentIntent = await service.CreateAsync(options, requestOptions);
+
+            return (true, paymentIntent.ClientSecret, paymentIntent.Id, null);
+        }
+        catch (StripeException ex)
+        {
+            _logger.LogError(ex, "Failed to create PaymentIntent for invoice {InvoiceId}", invoiceId);
+            return (false, null, null, ex.StripeError?.Message ?? ex.Message);
+        }
+    }
+
+    public async Task<(bool Success, string? ClientSecret, string? PaymentIntentId, string? Error)>
+        CreateDepositPaymentIntentAsync(
+            string connectedAccountId,
+            decimal depositAmount,
+            decimal surchargeAmount,
+            string currency,
+            string customerEmail,
+            string quoteNumber,
+            int quoteId)
+    {
+        try
+        {
+            var chargeAmountInCents = (long)Math.Round((depositAmount + surchargeAmount) * 100m, MidpointRounding.AwayFromZero);
+
+            var options = new PaymentIntentCreateOptions
+            {
+                Amount = chargeAmountInCents,
+                Currency = currency.ToLower(),
+                ReceiptEmail = customerEmail,
+                Description = $"Deposit for quote {quoteNumber}",
+                Metadata = new Dictionary<string, string>
+                {
+                    { "type", "deposit" },
+                    { "quote_id", quoteId.ToString() },
+                    { "quote_number", quoteNumber },
+                    { "surcharge_amount", surchargeAmount.ToString("F2") }
+                },
+                AutomaticPaymentMethods = new PaymentIntentAutomaticPaymentMethodsOptions
+                {
+                    Enabled = true
+                }
+            };
+
+            var service = new PaymentIntentService(new StripeClient(SecretKey));
+            var requestOptions = new RequestOptions { StripeAccount = connectedAccountId };
+            var paymentIntent = await service.CreateAsync(options, requestOptions);
+
+            return (true, paymentIntent.ClientSecret, paymentIntent.Id, null);
+        }
+        catch (StripeException ex)
+        {
+            _logger.LogError(ex, "Failed to create deposit PaymentIntent for quote {QuoteId}", quoteId);
+            return (false, null, null, ex.StripeError?.Message ?? ex.Message);
+        }
+    }
+}
