@@ -38,7 +38,7 @@ public class Invoice : BaseEntity
     public decimal BalanceDue => Total - AmountPaid - CreditApplied - GiftCertificateRedeemed;
     
     // Online payment
-    public OnlinePaymentStatus OnlinePaymentStatus { get; set; } = OnlinePaymentStatus.None;
+    public OnlinePaymentStatus OnlinePaymentStatus { get; set; } = OnlinePaymentStatus.NotApplicable;
     /// <summary>
     /// Token for the public payment link. PaymentLinkExpiresAt bounds how long it may be used.
     /// </summary>

@@ -22,6 +22,11 @@ public class Quote : BaseEntity
     /// </summary>
     public string? PreparedById { get; set; }
 
+    /// <summary>
+    /// Optional vendor linked to the quote (set by the CSV import); no navigation.
+    /// </summary>
+    public int? VendorId { get; set; }
+
     #region Prospect Information (for quotes without customers)
     /// <summary>
     /// Prospect's company name (if no customer record)

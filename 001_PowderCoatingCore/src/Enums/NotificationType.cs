@@ -20,4 +20,6 @@ public enum NotificationType
     // Platform/tenant subscription lifecycle (Stripe renewal)
     SubscriptionExpiryReminder = 10,   // upcoming or final reminder to admin: "your plan ends in N days"
     SubscriptionExpired = 11,          // notice admin: "your account is now paused"
+    QuoteActedByCustomer = 12,         // to the shop: a customer approved or declined a quote online
+    JobAccepted = 13,                  // SMS to the customer: job accepted, enrolled for text updates
 }

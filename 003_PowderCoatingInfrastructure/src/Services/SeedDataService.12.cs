@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using PowderCoating.Application.Interfaces;
-using PowderCoating.Application.Services;
 using PowderCoating.Core.Entities;
 using PowderCoating.Core.Enums;
 using PowderCoating.Core.Interfaces;
@@ -55,7 +54,7 @@ public partial class SeedDataService : ISeedDataService
             transactions.Add(new InventoryTransaction
             {
                 InventoryItemId = item.Id,
-                TransactionType = InventoryTransactionType.OpeningBalance,
+                TransactionType = InventoryTransactionType.Initial,
                 Quantity = qty,
                 UnitCost = item.UnitCost,
                 TotalCost = Math.Round(qty * item.UnitCost, 2),
@@ -82,7 +81,7 @@ public partial class SeedDataService : ISeedDataService
                 transactions.Add(new InventoryTransaction
                 {
                     InventoryItemId = item.Id,
-                    TransactionType = InventoryTransactionType.Addition,
+                    TransactionType = InventoryTransactionType.Purchase,
                     Quantity = addQty,
                     UnitCost = item.UnitCost,
                     TotalCost = Math.Round(addQty * item.UnitCost, 2),
@@ -132,7 +131,7 @@ public partial class SeedDataService : ISeedDataService
             transactions.Add(new InventoryTransaction
             {
                 InventoryItemId = consumedItem.Id,
-                TransactionType = InventoryTransactionType.Usage,
+                TransactionType = InventoryTransactionType.JobUsage,
                 Quantity = -qty,
                 UnitCost = consumedItem.UnitCost,
                 TotalCost = Math.Round(qty * consumedItem.UnitCost, 2),
