@@ -906,7 +906,7 @@ public static class SeedData
         },
         new NotificationTemplate
         {
-            NotificationType = NotificationType.JobStatusUpdated,
+            NotificationType = NotificationType.JobStatusChanged,
             Channel = NotificationChannel.Email,
             DisplayName = "Job Status Updated",
             Subject = "Job {{jobNumber}} Status Update — {{companyName}}",
@@ -933,7 +933,7 @@ public static class SeedData
         new NotificationTemplate
         {
             NotificationType = NotificationType.JobReadyForPickup,
-            Channel = NotificationChannel.SMS,
+            Channel = NotificationChannel.Sms,
             DisplayName = "Job Ready for Pickup (SMS)",
             Subject = null,
             Body = "{{companyName}}: Job {{jobNumber}} is ready for pickup! Reply STOP to opt out.",
@@ -957,7 +957,7 @@ public static class SeedData
         new NotificationTemplate
         {
             NotificationType = NotificationType.JobCompleted,
-            Channel = NotificationChannel.SMS,
+            Channel = NotificationChannel.Sms,
             DisplayName = "Job Completed (SMS)",
             Subject = null,
             Body = "{{companyName}}: Job {{jobNumber}} is done and ready for pickup! Reply STOP to opt out.",
@@ -967,8 +967,8 @@ public static class SeedData
         },
         new NotificationTemplate
         {
-            NotificationType = NotificationType.SmsEnrollment,
-            Channel = NotificationChannel.SMS,
+            NotificationType = NotificationType.SmsConsentConfirmation,
+            Channel = NotificationChannel.Sms,
             DisplayName = "SMS Enrollment Confirmation",
             Subject = null,
             Body = "{{companyName}}: You're now enrolled for SMS job & pickup updates. Reply STOP at any time to opt out. Msg & data rates may apply.",
@@ -1149,38 +1149,38 @@ public static class SeedData
             // --- LIABILITIES (2000–2999) ---
             new() { AccountNumber = "2000", Name = "Accounts Payable",        AccountType = AccountType.Liability, AccountSubType = AccountSubType.AccountsPayable,   IsSystem = true,  IsActive = true, CompanyId = company.Id, CreatedAt = now },
             new() { AccountNumber = "2100", Name = "Credit Card",             AccountType = AccountType.Liability, AccountSubType = AccountSubType.CreditCard,         IsSystem = true,  IsActive = true, CompanyId = company.Id, CreatedAt = now },
-            new() { AccountNumber = "2200", Name = "Sales Tax Payable",       AccountType = AccountType.Liability, AccountSubType = AccountSubType.OtherLiability,    IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
-            new() { AccountNumber = "2300", Name = "Payroll Liabilities",     AccountType = AccountType.Liability, AccountSubType = AccountSubType.OtherLiability,    IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
+            new() { AccountNumber = "2200", Name = "Sales Tax Payable",       AccountType = AccountType.Liability, AccountSubType = AccountSubType.OtherCurrentLiability,    IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
+            new() { AccountNumber = "2300", Name = "Payroll Liabilities",     AccountType = AccountType.Liability, AccountSubType = AccountSubType.OtherCurrentLiability,    IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
             new() { AccountNumber = "2500", Name = "Long-Term Loan",          AccountType = AccountType.Liability, AccountSubType = AccountSubType.LongTermLiability, IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
 
             // --- EQUITY (3000–3999) ---
-            new() { AccountNumber = "3000", Name = "Owner's Equity",          AccountType = AccountType.Equity,  AccountSubType = AccountSubType.OwnerEquity,         IsSystem = true,  IsActive = true, CompanyId = company.Id, CreatedAt = now },
+            new() { AccountNumber = "3000", Name = "Owner's Equity",          AccountType = AccountType.Equity,  AccountSubType = AccountSubType.OwnersEquity,         IsSystem = true,  IsActive = true, CompanyId = company.Id, CreatedAt = now },
             new() { AccountNumber = "3100", Name = "Retained Earnings",       AccountType = AccountType.Equity,  AccountSubType = AccountSubType.RetainedEarnings,    IsSystem = true,  IsActive = true, CompanyId = company.Id, CreatedAt = now },
-            new() { AccountNumber = "3200", Name = "Owner's Draw",            AccountType = AccountType.Equity,  AccountSubType = AccountSubType.OwnerEquity,         IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
+            new() { AccountNumber = "3200", Name = "Owner's Draw",            AccountType = AccountType.Equity,  AccountSubType = AccountSubType.OwnersEquity,         IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
 
             // --- REVENUE (4000–4999) ---
-            new() { AccountNumber = "4000", Name = "Sales Revenue",           AccountType = AccountType.Revenue, AccountSubType = AccountSubType.SalesRevenue,       IsSystem = true,  IsActive = true, CompanyId = company.Id, CreatedAt = now },
+            new() { AccountNumber = "4000", Name = "Sales Revenue",           AccountType = AccountType.Revenue, AccountSubType = AccountSubType.Sales,       IsSystem = true,  IsActive = true, CompanyId = company.Id, CreatedAt = now },
             new() { AccountNumber = "4100", Name = "Service Revenue",         AccountType = AccountType.Revenue, AccountSubType = AccountSubType.ServiceRevenue,     IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
             new() { AccountNumber = "4900", Name = "Other Income",            AccountType = AccountType.Revenue, AccountSubType = AccountSubType.OtherIncome,        IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
 
             // --- COST OF GOODS SOLD (5000–5999) ---
-            new() { AccountNumber = "5000", Name = "Cost of Goods Sold",      AccountType = AccountType.Cogs,    AccountSubType = AccountSubType.CostOfGoodsSold,    IsSystem = true,  IsActive = true, CompanyId = company.Id, CreatedAt = now },
-            new() { AccountNumber = "5100", Name = "Powder & Materials",      AccountType = AccountType.Cogs,    AccountSubType = AccountSubType.CostOfGoodsSold,    IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
-            new() { AccountNumber = "5200", Name = "Direct Labor",            AccountType = AccountType.Cogs,    AccountSubType = AccountSubType.CostOfGoodsSold,    IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
+            new() { AccountNumber = "5000", Name = "Cost of Goods Sold",      AccountType = AccountType.CostOfGoods,    AccountSubType = AccountSubType.CostOfGoodsSold,    IsSystem = true,  IsActive = true, CompanyId = company.Id, CreatedAt = now },
+            new() { AccountNumber = "5100", Name = "Powder & Materials",      AccountType = AccountType.CostOfGoods,    AccountSubType = AccountSubType.CostOfGoodsSold,    IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
+            new() { AccountNumber = "5200", Name = "Direct Labor",            AccountType = AccountType.CostOfGoods,    AccountSubType = AccountSubType.CostOfGoodsSold,    IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
 
             // --- EXPENSES (6000–6999) ---
-            new() { AccountNumber = "6000", Name = "Rent & Lease",            AccountType = AccountType.Expense, AccountSubType = AccountSubType.RentExpense,       IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
+            new() { AccountNumber = "6000", Name = "Rent & Lease",            AccountType = AccountType.Expense, AccountSubType = AccountSubType.Rent,       IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
             new() { AccountNumber = "6100", Name = "Utilities",               AccountType = AccountType.Expense, AccountSubType = AccountSubType.Utilities,         IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
-            new() { AccountNumber = "6200", Name = "Supplies & Materials",    AccountType = AccountType.Expense, AccountSubType = AccountSubType.SuppliesExpense,   IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
-            new() { AccountNumber = "6300", Name = "Equipment & Tools",       AccountType = AccountType.Expense, AccountSubType = AccountSubType.EquipmentExpense,  IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
-            new() { AccountNumber = "6400", Name = "Payroll Expense",         AccountType = AccountType.Expense, AccountSubType = AccountSubType.PayrollExpense,    IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
+            new() { AccountNumber = "6200", Name = "Supplies & Materials",    AccountType = AccountType.Expense, AccountSubType = AccountSubType.SuppliesMaterials,   IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
+            new() { AccountNumber = "6300", Name = "Equipment & Tools",       AccountType = AccountType.Expense, AccountSubType = AccountSubType.Equipment,  IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
+            new() { AccountNumber = "6400", Name = "Payroll Expense",         AccountType = AccountType.Expense, AccountSubType = AccountSubType.Payroll,    IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
             new() { AccountNumber = "6500", Name = "Insurance",               AccountType = AccountType.Expense, AccountSubType = AccountSubType.Insurance,         IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
-            new() { AccountNumber = "6600", Name = "Vehicle & Fuel",          AccountType = AccountType.Expense, AccountSubType = AccountSubType.VehicleExpense,    IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
-            new() { AccountNumber = "6700", Name = "Office Supplies",         AccountType = AccountType.Expense, AccountSubType = AccountSubType.Telephone,         IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
+            new() { AccountNumber = "6600", Name = "Vehicle & Fuel",          AccountType = AccountType.Expense, AccountSubType = AccountSubType.Vehicle,    IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
+            new() { AccountNumber = "6700", Name = "Office Supplies",         AccountType = AccountType.Expense, AccountSubType = AccountSubType.OfficeSupplies,         IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
             new() { AccountNumber = "6800", Name = "Professional Services",   AccountType = AccountType.Expense, AccountSubType = AccountSubType.ProfessionalFees,  IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
-            new() { AccountNumber = "6900", Name = "Advertising & Marketing", AccountType = AccountType.Expense, AccountSubType = AccountSubType.AdvertisingMarketing, IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
+            new() { AccountNumber = "6900", Name = "Advertising & Marketing", AccountType = AccountType.Expense, AccountSubType = AccountSubType.Advertising, IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
             new() { AccountNumber = "6950", Name = "Bank Charges & Fees",     AccountType = AccountType.Expense, AccountSubType = AccountSubType.BankCharges,       IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
-            new() { AccountNumber = "6990", Name = "Miscellaneous Expense",   AccountType = AccountType.Expense, AccountSubType = AccountSubType.MiscellaneousExpense, IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
+            new() { AccountNumber = "6990", Name = "Miscellaneous Expense",   AccountType = AccountType.Expense, AccountSubType = AccountSubType.Other, IsSystem = false, IsActive = true, CompanyId = company.Id, CreatedAt = now },
         };
 
         // All accounts go in one save, so a company never receives part of the chart.

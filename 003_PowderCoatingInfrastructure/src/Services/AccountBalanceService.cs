@@ -86,7 +86,7 @@ public class AccountBalanceService : IAccountBalanceService
     /// For all others: credit increases balance, debit decreases.
     /// </summary>
     private static bool IsNormalDebitBalance(AccountSubType subType) =>
-        subType is >= AccountSubType.AccountsReceivable and <= AccountSubType.MachineryEquipment
+        subType is >= AccountSubType.Checking and <= AccountSubType.OtherAsset
                 or AccountSubType.CostOfGoodsSold
-                or >= AccountSubType.Rent;
+                or >= AccountSubType.Advertising;
 }

@@ -78,7 +78,7 @@ public class AccountingAiService : IAccountingAiService
     /// bypassing AnthropicClient. The file goes before the instruction text in the same user turn,
     /// the same order the image path uses.
     /// </summary>
-    private static async Task<string> ScanWithRawHttpAsync(string apiKey, string systemPrompt, string userText, byte[] fileData, string mediaType)
+    private async Task<string> ScanWithRawHttpAsync(string apiKey, string systemPrompt, string userText, byte[] fileData, string mediaType)
     {
         var body = JsonSerializer.Serialize(new
         {
@@ -98,7 +98,9 @@ public class AccountingAiService : IAccountingAiService
             }
         });
 
-        using var request = new HttpRequestMessage(HttpMethod.Post, "https://api.anthropic.com/v1/messages");
+        var baseUrl = _config["AI:Anthropic:BaseUrl"];
+        if (string.IsNullOrWhiteSpace(baseUrl)) baseUrl = "https://api.anthropic.com";
+        using var request = new HttpRequestMessage(HttpMethod.Post, baseUrl.TrimEnd('/') + "/v1/messages");
         request.Headers.Add("x-api-key", apiKey);
         request.Headers.Add("anthropic-version", "2023-06-01");
         request.Content = new StringContent(body, Encoding.UTF8, "application/json");
@@ -801,4 +803,19 @@ public class AccountingAiService : IAccountingAiService
             return new AnomalyDetectionResult { Success = false, ErrorMessage = "An error occurred while running the analysis." };
         }
     }
+
+    /// <summary>
+    /// The JSON replies the prompts above ask for, read with JsonOpts. Lists and periods the code
+    /// dereferences directly start empty, so a missing key reads as empty.
+    /// </summary>
+    private class ClaudeReceiptResponse { public string? VendorName { get; set; } public DateTime? Date { get; set; } public decimal? Total { get; set; } public string? InvoiceNumber { get; set; } public List<ClaudeReceiptLineItem> LineItems { get; set; } = new(); }
+    private class ClaudeReceiptLineItem { public string Description { get; set; } = string.Empty; public decimal Amount { get; set; } public int? SuggestedAccountId { get; set; } public string? SuggestedAccountName { get; set; } }
+    private class ClaudeArEmailResponse { public string? Subject { get; set; } public string? Body { get; set; } }
+    private class ClaudeAccountSuggestionResponse { public int? SuggestedAccountId { get; set; } public string? SuggestedAccountName { get; set; } public string? Reasoning { get; set; } public List<ClaudeAccountAlternative> Alternatives { get; set; } = new(); }
+    private class ClaudeAccountAlternative { public int AccountId { get; set; } public string AccountName { get; set; } = string.Empty; public decimal Confidence { get; set; } public string? Reasoning { get; set; } }
+    private class ClaudeFinancialSummaryResponse { public List<string>? Bullets { get; set; } public string? Sentiment { get; set; } }
+    private class ClaudeCashFlowResponse { public ClaudeCashFlowPeriod Next30Days { get; set; } = new(); public ClaudeCashFlowPeriod Next60Days { get; set; } = new(); public ClaudeCashFlowPeriod Next90Days { get; set; } = new(); public List<string>? Insights { get; set; } public string? Outlook { get; set; } }
+    private class ClaudeCashFlowPeriod { public decimal ExpectedInflows { get; set; } public decimal ExpectedOutflows { get; set; } public decimal NetCashFlow { get; set; } public List<string>? KeyItems { get; set; } }
+    private class ClaudeAnomalyResponse { public List<ClaudeAnomalyFlag>? Flags { get; set; } }
+    private class ClaudeAnomalyFlag { public string? Type { get; set; } public string? Severity { get; set; } public string? Title { get; set; } public string? Description { get; set; } public string? RecommendedAction { get; set; } public string? BillNumber { get; set; } }
 }

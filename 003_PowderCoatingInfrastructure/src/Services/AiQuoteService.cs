@@ -512,5 +512,10 @@ Respond with the JSON object only.";
             // Standard steel, aluminum sheet/extrusion, stainless — no forced floor; trust the AI's estimate
             return 0;
         }
+
+        /// <summary>
+        /// The JSON the model is asked for in BaseSystemPrompt, read case-insensitively.
+        /// </summary>
+        private class ClaudeQuoteResponse { public string Description { get; set; } = string.Empty; public decimal SurfaceAreaSqFt { get; set; } public string Complexity { get; set; } = string.Empty; public int EstimatedMinutes { get; set; } public bool RequiresPreheat { get; set; } public int PreheatMinutes { get; set; } public string Confidence { get; set; } = string.Empty; public bool NeedsFollowUp { get; set; } public string? FollowUpQuestion { get; set; } public string? Reasoning { get; set; } public List<string>? Tags { get; set; } }
     }
 }

@@ -426,10 +426,9 @@ public class CsvImportService : ICsvImportService
                     existingCustomer.CompanyName = record.CompanyName?.Trim() ?? existingCustomer.CompanyName;
                     existingCustomer.ContactFirstName = record.ContactFirstName?.Trim() ?? existingCustomer.ContactFirstName;
                     existingCustomer.ContactLastName = record.ContactLastName?.Trim() ?? existingCustomer.ContactLastName;
-                    // Enum.Parse throws on an unknown CustomerType. This pass has no per-row
-                    // catch, so one bad value ends the whole import through the fatal-error path
-                    // before anything is saved.
-                    existingCustomer.CustomerType = Enum.Parse<CustomerType>(record.CustomerType.Trim(), ignoreCase: true);
+                    // CustomerType "Commercial" (any case) marks a commercial customer; any other value
+                    // marks a non-commercial one.
+                    existingCustomer.IsCommercial = record.CustomerType.Trim().Equals("Commercial", StringComparison.OrdinalIgnoreCase);
                     // A missing or unknown tier keeps the existing tier on update. The import
                     // never clears a tier.
                     existingCustomer.PricingTierId = pricingTierId ?? existingCustomer.PricingTierId;
@@ -444,10 +443,10 @@ public class CsvImportService : ICsvImportService
                     existingCustomer.Country = record.Country?.Trim() ?? existingCustomer.Country;
                     existingCustomer.CreditLimit = record.CreditLimit ?? existingCustomer.CreditLimit;
                     existingCustomer.PaymentTerms = record.PaymentTerms?.Trim() ?? existingCustomer.PaymentTerms;
-                    existingCustomer.TaxExempt = record.TaxExempt ?? existingCustomer.TaxExempt;
+                    existingCustomer.IsTaxExempt = record.TaxExempt ?? existingCustomer.IsTaxExempt;
                     existingCustomer.TaxId = record.TaxId?.Trim() ?? existingCustomer.TaxId;
                     existingCustomer.IsActive = record.IsActive ?? existingCustomer.IsActive;
-                    existingCustomer.Notes = record.Notes?.Trim() ?? existingCustomer.Notes;
+                    existingCustomer.GeneralNotes = record.Notes?.Trim() ?? existingCustomer.GeneralNotes;
                     existingCustomer.UpdatedAt = DateTime.UtcNow;
 
                     customersToUpdate.Add((rowNumber, existingCustomer, cleanEmail));
@@ -469,14 +468,14 @@ public class CsvImportService : ICsvImportService
                         State = record.State?.Trim(),
                         ZipCode = record.ZipCode?.Trim(),
                         Country = record.Country?.Trim() ?? "USA",
-                        CustomerType = Enum.Parse<CustomerType>(record.CustomerType.Trim(), ignoreCase: true),
+                        IsCommercial = record.CustomerType.Trim().Equals("Commercial", StringComparison.OrdinalIgnoreCase),
                         PricingTierId = pricingTierId,
                         CreditLimit = record.CreditLimit ?? 0,
                         PaymentTerms = record.PaymentTerms?.Trim(),
-                        TaxExempt = record.TaxExempt ?? false,
+                        IsTaxExempt = record.TaxExempt ?? false,
                         TaxId = record.TaxId?.Trim(),
                         IsActive = record.IsActive ?? true,
-                        Notes = record.Notes?.Trim(),
+                        GeneralNotes = record.Notes?.Trim(),
                         CreatedAt = DateTime.UtcNow,
                         UpdatedAt = DateTime.UtcNow
                     };
@@ -627,17 +626,17 @@ public class CsvImportService : ICsvImportService
                 if (itemDict.TryGetValue(cleanSKU.ToUpper(), out var existingItem))
                 {
                     // Queue for update
-                    existingItem.ItemName = record.ItemName.Trim();
+                    existingItem.Name = record.ItemName.Trim();
                     existingItem.Description = record.Description?.Trim();
                     // CategoryId and ApproximateArea are always replaced on update, so a blank
                     // CategoryPath or area in the file clears the stored value. Other optional
                     // fields keep the stored value when blank.
                     existingItem.CategoryId = categoryId;
-                    existingItem.BasePrice = record.BasePrice ?? existingItem.BasePrice;
+                    existingItem.DefaultPrice = record.BasePrice ?? existingItem.DefaultPrice;
                     existingItem.ApproximateArea = record.ApproximateArea;
-                    existingItem.EstimatedMinutes = record.EstimatedMinutes ?? existingItem.EstimatedMinutes;
-                    existingItem.RequiresSandblasting = record.RequiresSandblasting ?? existingItem.RequiresSandblasting;
-                    existingItem.RequiresMasking = record.RequiresMasking ?? existingItem.RequiresMasking;
+                    existingItem.DefaultEstimatedMinutes = record.EstimatedMinutes ?? existingItem.DefaultEstimatedMinutes;
+                    existingItem.DefaultRequiresSandblasting = record.RequiresSandblasting ?? existingItem.DefaultRequiresSandblasting;
+                    existingItem.DefaultRequiresMasking = record.RequiresMasking ?? existingItem.DefaultRequiresMasking;
                     existingItem.IsActive = record.IsActive ?? existingItem.IsActive;
                     existingItem.UpdatedAt = DateTime.UtcNow;
 
@@ -650,14 +649,14 @@ public class CsvImportService : ICsvImportService
                     {
                         CompanyId = companyId,
                         SKU = cleanSKU,
-                        ItemName = record.ItemName.Trim(),
+                        Name = record.ItemName.Trim(),
                         Description = record.Description?.Trim(),
                         CategoryId = categoryId,
-                        BasePrice = record.BasePrice ?? 0,
+                        DefaultPrice = record.BasePrice ?? 0,
                         ApproximateArea = record.ApproximateArea,
-                        EstimatedMinutes = record.EstimatedMinutes ?? 0,
-                        RequiresSandblasting = record.RequiresSandblasting ?? false,
-                        RequiresMasking = record.RequiresMasking ?? false,
+                        DefaultEstimatedMinutes = record.EstimatedMinutes ?? 0,
+                        DefaultRequiresSandblasting = record.RequiresSandblasting ?? false,
+                        DefaultRequiresMasking = record.RequiresMasking ?? false,
                         IsActive = record.IsActive ?? true,
                         RevenueAccountId = revenueAccountId,
                         CogsAccountId = cogsAccountId,
@@ -1089,6 +1088,14 @@ public class CsvImportService : ICsvImportService
             // make ToDictionary throw before any row is read.
             var quoteDict = existingQuotes.ToDictionary(q => q.QuoteNumber.ToUpper(), q => q);
 
+            // New quotes get the next free QT-yyMM-#### of this month. Soft-deleted quotes still
+            // hold their numbers under the per-company unique index, so they are counted too.
+            var quoteNumberPrefix = $"QT-{DateTime.UtcNow:yyMM}-";
+            var usedQuoteNumbers = new HashSet<string>(
+                (await _unitOfWork.Quotes.FindAsync(q => q.CompanyId == companyId && q.QuoteNumber.StartsWith(quoteNumberPrefix), ignoreQueryFilters: true))
+                    .Select(q => q.QuoteNumber),
+                StringComparer.OrdinalIgnoreCase);
+
             var existingCustomers = await _unitOfWork.Customers.FindAsync(c => !string.IsNullOrEmpty(c.Email));
             var customerDict = existingCustomers.ToDictionary(c => c.Email.Trim().ToLower(), c => c);
 
@@ -1175,14 +1182,14 @@ public class CsvImportService : ICsvImportService
                     // VendorId keeps the stored value when the row has none. Dates, notes and
                     // terms are always replaced, so blanks clear them.
                     existingQuote.VendorId = vendorId ?? existingQuote.VendorId;
-                    existingQuote.StatusId = statusId;
+                    existingQuote.QuoteStatusId = statusId;
                     existingQuote.QuoteDate = record.QuoteDate;
                     existingQuote.ExpirationDate = record.ExpirationDate;
-                    existingQuote.Subtotal = record.Subtotal ?? existingQuote.Subtotal;
+                    existingQuote.SubTotal = record.Subtotal ?? existingQuote.SubTotal;
                     existingQuote.TaxAmount = record.TaxAmount ?? existingQuote.TaxAmount;
                     existingQuote.Total = record.Total ?? existingQuote.Total;
                     existingQuote.Notes = record.Notes?.Trim();
-                    existingQuote.TermsAndConditions = record.TermsAndConditions?.Trim();
+                    existingQuote.Terms = record.TermsAndConditions?.Trim();
                     existingQuote.UpdatedAt = DateTime.UtcNow;
 
                     quotesToUpdate.Add((rowNumber, existingQuote, quoteNumber));
@@ -1196,14 +1203,14 @@ public class CsvImportService : ICsvImportService
                         QuoteNumber = "", // Will be generated in operations phase
                         CustomerId = customer.Id,
                         VendorId = vendorId,
-                        StatusId = statusId,
+                        QuoteStatusId = statusId,
                         QuoteDate = record.QuoteDate,
                         ExpirationDate = record.ExpirationDate,
-                        Subtotal = record.Subtotal ?? 0,
+                        SubTotal = record.Subtotal ?? 0,
                         TaxAmount = record.TaxAmount ?? 0,
                         Total = record.Total ?? 0,
                         Notes = record.Notes?.Trim(),
-                        TermsAndConditions = record.TermsAndConditions?.Trim(),
+                        Terms = record.TermsAndConditions?.Trim(),
                         CreatedAt = DateTime.UtcNow,
                         UpdatedAt = DateTime.UtcNow
                     };
@@ -1228,6 +1235,7 @@ public class CsvImportService : ICsvImportService
                         continue;
                     }
 
+                    newQuote.QuoteNumber = NextNumber(quoteNumberPrefix, usedQuoteNumbers);
                     await _unitOfWork.Quotes.AddAsync(newQuote);
                     await _unitOfWork.CompleteAsync();
                     if (!string.IsNullOrEmpty(newQuote.QuoteNumber))
@@ -1309,6 +1317,14 @@ public class CsvImportService : ICsvImportService
             // Jobs are keyed by upper-cased number, and case-only duplicates in storage make
             // ToDictionary throw before any row is read.
             var jobDict = existingJobs.ToDictionary(j => j.JobNumber.ToUpper(), j => j);
+
+            // New jobs get the next free JOB-yyMM-#### of this month. Soft-deleted jobs still hold
+            // their numbers under the per-company unique index, so they are counted too.
+            var jobNumberPrefix = $"JOB-{DateTime.UtcNow:yyMM}-";
+            var usedJobNumbers = new HashSet<string>(
+                (await _unitOfWork.Jobs.FindAsync(j => j.CompanyId == companyId && j.JobNumber.StartsWith(jobNumberPrefix), ignoreQueryFilters: true))
+                    .Select(j => j.JobNumber),
+                StringComparer.OrdinalIgnoreCase);
 
             var existingCustomers = await _unitOfWork.Customers.FindAsync(c => !string.IsNullOrEmpty(c.Email));
             var customerDict = existingCustomers.ToDictionary(c => c.Email.Trim().ToLower(), c => c);
@@ -1409,8 +1425,8 @@ public class CsvImportService : ICsvImportService
                     // The quote link is only added or replaced, never cleared. A blank or unknown
                     // quote number keeps the existing QuoteId.
                     existingJob.QuoteId = quoteId ?? existingJob.QuoteId;
-                    existingJob.StatusId = statusId;
-                    existingJob.PriorityId = priorityId ?? existingJob.PriorityId;
+                    existingJob.JobStatusId = statusId;
+                    existingJob.JobPriorityId = priorityId ?? existingJob.JobPriorityId;
                     // Dates, PO, instructions and notes are always replaced, so blank cells clear
                     // them. FinalPrice keeps the stored value when blank.
                     existingJob.ScheduledDate = record.ScheduledDate;
@@ -1418,7 +1434,7 @@ public class CsvImportService : ICsvImportService
                     existingJob.FinalPrice = record.FinalPrice ?? existingJob.FinalPrice;
                     existingJob.CustomerPO = record.CustomerPO?.Trim();
                     existingJob.SpecialInstructions = record.SpecialInstructions?.Trim();
-                    existingJob.Notes = record.Notes?.Trim();
+                    existingJob.InternalNotes = record.Notes?.Trim();
                     existingJob.UpdatedAt = DateTime.UtcNow;
 
                     jobsToUpdate.Add((rowNumber, existingJob, jobNumber));
@@ -1432,14 +1448,14 @@ public class CsvImportService : ICsvImportService
                         JobNumber = "", // Will be generated in operations phase
                         CustomerId = customer.Id,
                         QuoteId = quoteId,
-                        StatusId = statusId,
-                        PriorityId = priorityId,
+                        JobStatusId = statusId,
+                        JobPriorityId = priorityId ?? 0,
                         ScheduledDate = record.ScheduledDate,
                         DueDate = record.DueDate,
                         FinalPrice = record.FinalPrice ?? 0,
                         CustomerPO = record.CustomerPO?.Trim(),
                         SpecialInstructions = record.SpecialInstructions?.Trim(),
-                        Notes = record.Notes?.Trim(),
+                        InternalNotes = record.Notes?.Trim(),
                         CreatedAt = DateTime.UtcNow,
                         UpdatedAt = DateTime.UtcNow
                     };
@@ -1464,6 +1480,7 @@ public class CsvImportService : ICsvImportService
                         continue;
                     }
 
+                    newJob.JobNumber = NextNumber(jobNumberPrefix, usedJobNumbers);
                     await _unitOfWork.Jobs.AddAsync(newJob);
                     await _unitOfWork.CompleteAsync();
                     if (!string.IsNullOrEmpty(newJob.JobNumber))
@@ -1543,6 +1560,15 @@ public class CsvImportService : ICsvImportService
             // Get all existing appointments and customers once at the start
             var existingAppointments = await _unitOfWork.Appointments.FindAsync(a => !string.IsNullOrEmpty(a.AppointmentNumber));
             var appointmentDict = existingAppointments.ToDictionary(a => a.AppointmentNumber.ToUpper(), a => a);
+
+            // New appointments get the next free APT-yyMM-#### of this month among the company's
+            // appointments (appointment numbers have no unique index).
+            var appointmentNumberPrefix = $"APT-{DateTime.UtcNow:yyMM}-";
+            var usedAppointmentNumbers = new HashSet<string>(
+                existingAppointments
+                    .Where(a => a.CompanyId == companyId && a.AppointmentNumber.StartsWith(appointmentNumberPrefix, StringComparison.OrdinalIgnoreCase))
+                    .Select(a => a.AppointmentNumber),
+                StringComparer.OrdinalIgnoreCase);
 
             var existingCustomers = await _unitOfWork.Customers.FindAsync(c => !string.IsNullOrEmpty(c.Email));
             // Unlike quotes and jobs, stored emails are not trimmed before lower-casing. A stored
@@ -1643,12 +1669,12 @@ public class CsvImportService : ICsvImportService
                     // Queue for update (NO database call yet)
                     existingAppointment.CustomerId = customer.Id;
                     existingAppointment.AppointmentTypeId = appointmentTypeId;
-                    existingAppointment.StatusId = statusId;
+                    existingAppointment.AppointmentStatusId = statusId;
                     // Start, end, title, description, location and notes are always replaced on
                     // update, so blank cells clear them. No check is made that the end falls after
                     // the start.
-                    existingAppointment.ScheduledStart = record.ScheduledStart;
-                    existingAppointment.ScheduledEnd = record.ScheduledEnd;
+                    existingAppointment.ScheduledStartTime = record.ScheduledStart;
+                    existingAppointment.ScheduledEndTime = record.ScheduledEnd;
                     existingAppointment.Title = record.Title?.Trim();
                     existingAppointment.Description = record.Description?.Trim();
                     existingAppointment.Location = record.Location?.Trim();
@@ -1666,9 +1692,9 @@ public class CsvImportService : ICsvImportService
                         AppointmentNumber = "", // Will be generated in operations phase
                         CustomerId = customer.Id,
                         AppointmentTypeId = appointmentTypeId,
-                        StatusId = statusId,
-                        ScheduledStart = record.ScheduledStart,
-                        ScheduledEnd = record.ScheduledEnd,
+                        AppointmentStatusId = statusId,
+                        ScheduledStartTime = record.ScheduledStart,
+                        ScheduledEndTime = record.ScheduledEnd,
                         Title = record.Title?.Trim(),
                         Description = record.Description?.Trim(),
                         Location = record.Location?.Trim(),
@@ -1698,6 +1724,7 @@ public class CsvImportService : ICsvImportService
                         continue;
                     }
 
+                    newAppointment.AppointmentNumber = NextNumber(appointmentNumberPrefix, usedAppointmentNumbers);
                     await _unitOfWork.Appointments.AddAsync(newAppointment);
                     await _unitOfWork.CompleteAsync();
                     if (!string.IsNullOrEmpty(newAppointment.AppointmentNumber))
@@ -1850,10 +1877,10 @@ public class CsvImportService : ICsvImportService
                         Model = record.Model?.Trim(),
                         SerialNumber = record.SerialNumber?.Trim(),
                         PurchaseDate = record.PurchaseDate,
-                        PurchasePrice = record.PurchasePrice,
+                        PurchasePrice = record.PurchasePrice ?? 0,
                         WarrantyExpiration = record.WarrantyExpiration,
                         Location = record.Location?.Trim(),
-                        RecommendedMaintenanceIntervalDays = record.RecommendedMaintenanceIntervalDays,
+                        RecommendedMaintenanceIntervalDays = record.RecommendedMaintenanceIntervalDays ?? 0,
                         Status = status,
                         IsActive = record.IsActive ?? true,
                         Notes = record.Notes?.Trim(),
@@ -3056,6 +3083,20 @@ public class CsvImportService : ICsvImportService
         }
 
         return result;
+    }
+
+    private static string NextNumber(string prefix, HashSet<string> usedNumbers)
+    {
+        // One past the highest numeric suffix among the used numbers, all of which carry the
+        // prefix; a suffix that does not parse counts as 0, so the first number is 0001. The new
+        // number joins the set, so later rows of the same import count past it.
+        var highest = usedNumbers
+            .Select(n => { int.TryParse(n[prefix.Length..], out var sequence); return sequence; })
+            .DefaultIfEmpty(0)
+            .Max();
+        var number = $"{prefix}{highest + 1:D4}";
+        usedNumbers.Add(number);
+        return number;
     }
 
     private static string? StripQuotes(string? value)

@@ -125,7 +125,7 @@ namespace PowderCoating.Infrastructure.Services
                 .Include(ii => ii.Invoice)
                 .Where(ii => ii.RevenueAccountId == accountId
                     && ii.Invoice.Status != InvoiceStatus.Draft       // skip drafts
-                    && ii.Invoice.Status != InvoiceStatus.Cancelled   // skip cancelled
+                    && ii.Invoice.Status != InvoiceStatus.Voided   // skip cancelled
                     && ii.Invoice.InvoiceDate >= fromDate
                     && ii.Invoice.InvoiceDate <= toDate)
                 .ToListAsync();
@@ -154,7 +154,7 @@ namespace PowderCoating.Infrastructure.Services
                 .Where(i => i.SalesTaxAccountId == accountId
                     && i.TaxAmount > 0
                     && i.Status != InvoiceStatus.Draft      // not draft
-                    && i.Status != InvoiceStatus.Cancelled  // not cancelled
+                    && i.Status != InvoiceStatus.Voided  // not cancelled
                     && i.InvoiceDate >= fromDate
                     && i.InvoiceDate <= toDate)
                 .ToListAsync();
@@ -205,7 +205,7 @@ namespace PowderCoating.Infrastructure.Services
                 .Include(bli => bli.Bill)
                 .Where(bli => bli.AccountId == accountId
                     && bli.Bill.Status != BillStatus.Draft
-                    && bli.Bill.Status != BillStatus.Void
+                    && bli.Bill.Status != BillStatus.Voided
                     && bli.Bill.BillDate >= fromDate
                     && bli.Bill.BillDate <= toDate)
                 .ToListAsync();
@@ -232,7 +232,7 @@ namespace PowderCoating.Infrastructure.Services
                 var invoices = await _context.Invoices
                     .Include(i => i.Customer)
                     .Where(i => i.Status != InvoiceStatus.Draft
-                        && i.Status != InvoiceStatus.Cancelled
+                        && i.Status != InvoiceStatus.Voided
                         && i.InvoiceDate >= fromDate
                         && i.InvoiceDate <= toDate)
                     .ToListAsync();
@@ -289,7 +289,7 @@ namespace PowderCoating.Infrastructure.Services
                     .Include(b => b.Vendor)
                     .Where(b => b.APAccountId == accountId
                         && b.Status != BillStatus.Draft
-                        && b.Status != BillStatus.Void
+                        && b.Status != BillStatus.Voided
                         && b.BillDate >= fromDate
                         && b.BillDate <= toDate)
                     .ToListAsync();
@@ -432,7 +432,7 @@ namespace PowderCoating.Infrastructure.Services
             credits += await _context.InvoiceItems
                 .Where(ii => ii.RevenueAccountId == accountId
                     && ii.Invoice.Status != InvoiceStatus.Draft
-                    && ii.Invoice.Status != InvoiceStatus.Cancelled
+                    && ii.Invoice.Status != InvoiceStatus.Voided
                     && ii.Invoice.InvoiceDate < beforeDate)
                 .SumAsync(ii => (decimal?)ii.TotalPrice) ?? 0m;
 
@@ -441,7 +441,7 @@ namespace PowderCoating.Infrastructure.Services
                 .Where(i => i.SalesTaxAccountId == accountId
                     && i.TaxAmount > 0
                     && i.Status != InvoiceStatus.Draft
-                    && i.Status != InvoiceStatus.Cancelled
+                    && i.Status != InvoiceStatus.Voided
                     && i.InvoiceDate < beforeDate)
                 .SumAsync(i => (decimal?)i.TaxAmount) ?? 0m;
 
@@ -453,7 +453,7 @@ namespace PowderCoating.Infrastructure.Services
             debits += await _context.BillLineItems
                 .Where(bli => bli.AccountId == accountId
                     && bli.Bill.Status != BillStatus.Draft
-                    && bli.Bill.Status != BillStatus.Void
+                    && bli.Bill.Status != BillStatus.Voided
                     && bli.Bill.BillDate < beforeDate)
                 .SumAsync(bli => (decimal?)bli.Amount) ?? 0m;
 
@@ -463,7 +463,7 @@ namespace PowderCoating.Infrastructure.Services
                 // Same status filter as the period invoice query, so drafts and cancelled invoices
                 // never affect the opening.
                 debits += await _context.Invoices
-                    .Where(i => i.Status != InvoiceStatus.Draft && i.Status != InvoiceStatus.Cancelled && i.InvoiceDate < beforeDate)
+                    .Where(i => i.Status != InvoiceStatus.Draft && i.Status != InvoiceStatus.Voided && i.InvoiceDate < beforeDate)
                     .SumAsync(i => (decimal?)i.Total) ?? 0m;
 
                 credits += await _context.Payments
@@ -477,7 +477,7 @@ namespace PowderCoating.Infrastructure.Services
                 // Draft and void bills are left out here as in the period query. Their payments
                 // below are still counted through the bill's AP account.
                 credits += await _context.Bills
-                    .Where(b => b.APAccountId == accountId && b.Status != BillStatus.Draft && b.Status != BillStatus.Void && b.BillDate < beforeDate)
+                    .Where(b => b.APAccountId == accountId && b.Status != BillStatus.Draft && b.Status != BillStatus.Voided && b.BillDate < beforeDate)
                     .SumAsync(b => (decimal?)b.Total) ?? 0m;
 
                 debits += await _context.BillPayments

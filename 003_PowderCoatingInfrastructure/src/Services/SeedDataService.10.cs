@@ -71,7 +71,7 @@ public partial class SeedDataService : ISeedDataService
         // A paid bill passes a payment equal to Total and dated on DueDate, matching its Paid
         // status. The payment's VendorId must be resolved the same way as the bill's.
         await CreateBillWithNumberAsync(b1,
-            new() { VendorId = (prismatic ?? generic).Id, BankAccountId = opCheck.Id, PaymentDate = now.AddDays(-60), Amount = 1145.00m, PaymentMethod = PaymentMethod.ACH, Memo = "PP-77211 — paid in full" });
+            new() { VendorId = (prismatic ?? generic).Id, BankAccountId = opCheck.Id, PaymentDate = now.AddDays(-60), Amount = 1145.00m, PaymentMethod = PaymentMethod.BankTransferACH, Memo = "PP-77211 — paid in full" });
 
         // Bill 2 — Paid ~1.5 months ago (PowderCoating Columbia)
         var b2 = new Bill { VendorInvoiceNumber = "CC-4401", VendorId = (columbia ?? generic).Id,
@@ -83,7 +83,7 @@ public partial class SeedDataService : ISeedDataService
         b2.LineItems.Add(new BillLineItem { AccountId = cogs?.Id, Description = "Hammertone Bronze — 10 lbs",     Quantity = 1, UnitPrice = 150.50m, Amount = 150.50m,  DisplayOrder = 3 });
         b2.LineItems.Add(new BillLineItem { AccountId = sup?.Id,  Description = "Ground Straps & Hooks",          Quantity = 1, UnitPrice = 64.50m,  Amount = 64.50m,   DisplayOrder = 4 });
         await CreateBillWithNumberAsync(b2,
-            new() { VendorId = (columbia ?? generic).Id, BankAccountId = opCheck.Id, PaymentDate = now.AddDays(-35), Amount = 986.00m, PaymentMethod = PaymentMethod.ACH, Memo = "CC-4401 — paid in full" });
+            new() { VendorId = (columbia ?? generic).Id, BankAccountId = opCheck.Id, PaymentDate = now.AddDays(-35), Amount = 986.00m, PaymentMethod = PaymentMethod.BankTransferACH, Memo = "CC-4401 — paid in full" });
 
         // Bill 3 — Paid ~1 month ago (PowderCoating Prismatic)
         var b3 = new Bill { VendorInvoiceNumber = "PP-83440", VendorId = (prismatic ?? generic).Id,
@@ -94,7 +94,7 @@ public partial class SeedDataService : ISeedDataService
         b3.LineItems.Add(new BillLineItem { AccountId = cogs?.Id, Description = "Gloss White Powder — 25 lbs", Quantity = 4, UnitPrice = 86.50m, Amount = 346.00m,  DisplayOrder = 2 });
         b3.LineItems.Add(new BillLineItem { AccountId = sup?.Id,  Description = "Masking Plugs Assortment",                Quantity = 1, UnitPrice = 101.50m, Amount = 101.50m, DisplayOrder = 3 });
         await CreateBillWithNumberAsync(b3,
-            new() { VendorId = (prismatic ?? generic).Id, BankAccountId = opCheck.Id, PaymentDate = now.AddDays(-15), Amount = 892.50m, PaymentMethod = PaymentMethod.ACH, Memo = "PP-83440 — paid in full" });
+            new() { VendorId = (prismatic ?? generic).Id, BankAccountId = opCheck.Id, PaymentDate = now.AddDays(-15), Amount = 892.50m, PaymentMethod = PaymentMethod.BankTransferACH, Memo = "PP-83440 — paid in full" });
 
         // Bill 4 — Open current (PowderCoating Prismatic)
         var b4 = new Bill { VendorInvoiceNumber = "PP-88530", VendorId = (prismatic ?? generic).Id,
@@ -167,7 +167,7 @@ public partial class SeedDataService : ISeedDataService
         // Bill 10 — Partial current (2 line items, partial payment)
         var b10 = new Bill { VendorInvoiceNumber = "ACE-7714", VendorId = (ace ?? generic).Id,
             APAccountId = apAccount.Id, BillDate = now.AddDays(-20), DueDate = now.AddDays(10),
-            Status = BillStatus.Partial, Terms = "Net 30", Memo = "Oven heating element + shop supplies",
+            Status = BillStatus.PartiallyPaid, Terms = "Net 30", Memo = "Oven heating element + shop supplies",
             SubTotal = 540.00m, Total = 540.00m, AmountPaid = 200.00m, CreatedAt = now.AddDays(-20) };
         b10.LineItems.Add(new BillLineItem { AccountId = equip?.Id, Description = "Oven Heating Element — 240V 5000W", Quantity = 1, UnitPrice = 385.00m, Amount = 385.00m, DisplayOrder = 1 });
         b10.LineItems.Add(new BillLineItem { AccountId = sup?.Id,  Description = "Shop Supplies — Wire Brushes, Sandpaper",    Quantity = 1, UnitPrice = 155.00m, Amount = 155.00m, DisplayOrder = 2 });
@@ -187,7 +187,7 @@ public partial class SeedDataService : ISeedDataService
         // utility vendor is looked up by name.
         b11.LineItems.Add(new BillLineItem { AccountId = opGas?.Id, Description = "Commercial Electric — monthly usage", Quantity = 1, UnitPrice = 592.10m, Amount = 592.10m, DisplayOrder = 1 });
         await CreateBillWithNumberAsync(b11,
-            new() { VendorId = generic.Id, BankAccountId = opCheck.Id, PaymentDate = now.AddDays(-75), Amount = 592.10m, PaymentMethod = PaymentMethod.ACH, Memo = "Electric bill — auto pay" });
+            new() { VendorId = generic.Id, BankAccountId = opCheck.Id, PaymentDate = now.AddDays(-75), Amount = 592.10m, PaymentMethod = PaymentMethod.BankTransferACH, Memo = "Electric bill — auto pay" });
 
         // Bill 12 — Paid 2 months ago
         var b12 = new Bill { VendorInvoiceNumber = "ELEC-2024-02", VendorId = generic.Id, APAccountId = apAccount.Id,
@@ -196,7 +196,7 @@ public partial class SeedDataService : ISeedDataService
             SubTotal = 618.42m, Total = 618.42m, AmountPaid = 618.42m, CreatedAt = now.AddDays(-60) };
         b12.LineItems.Add(new BillLineItem { AccountId = opGas?.Id, Description = "Commercial Electric — monthly usage", Quantity = 1, UnitPrice = 618.42m, Amount = 618.42m, DisplayOrder = 1 });
         await CreateBillWithNumberAsync(b12,
-            new() { VendorId = generic.Id, BankAccountId = opCheck.Id, PaymentDate = now.AddDays(-45), Amount = 618.42m, PaymentMethod = PaymentMethod.ACH, Memo = "Electric bill — auto pay" });
+            new() { VendorId = generic.Id, BankAccountId = opCheck.Id, PaymentDate = now.AddDays(-45), Amount = 618.42m, PaymentMethod = PaymentMethod.BankTransferACH, Memo = "Electric bill — auto pay" });
 
         // Bill 13 — Paid 1 month ago
         var b13 = new Bill { VendorInvoiceNumber = "ELEC-2024-03", VendorId = generic.Id, APAccountId = apAccount.Id,
@@ -205,7 +205,7 @@ public partial class SeedDataService : ISeedDataService
             SubTotal = 574.88m, Total = 574.88m, AmountPaid = 574.88m, CreatedAt = now.AddDays(-30) };
         b13.LineItems.Add(new BillLineItem { AccountId = opGas?.Id, Description = "Commercial Electric — monthly usage", Quantity = 1, UnitPrice = 574.88m, Amount = 574.88m, DisplayOrder = 1 });
         await CreateBillWithNumberAsync(b13,
-            new() { VendorId = generic.Id, BankAccountId = opCheck.Id, PaymentDate = now.AddDays(-15), Amount = 574.88m, PaymentMethod = PaymentMethod.ACH, Memo = "Electric bill — auto pay" });
+            new() { VendorId = generic.Id, BankAccountId = opCheck.Id, PaymentDate = now.AddDays(-15), Amount = 574.88m, PaymentMethod = PaymentMethod.BankTransferACH, Memo = "Electric bill — auto pay" });
 
         // Bill 14 — Open current (unpaid)
         var b14 = new Bill { VendorInvoiceNumber = "ELEC-2024-04", VendorId = generic.Id, APAccountId = apAccount.Id,

@@ -7,6 +7,12 @@ using PowderCoating.Core.Entities;
 
 public partial class SeedDataService : ISeedDataService
 {
+    // Per-run state of SeedExpenseDataAsync, shared with SeedExpenseAsync: the number prefix, the
+    // count of expenses saved and the next sequence number.
+    private string _expensePrefix = string.Empty;
+    private int _seeded;
+    private int _expSeq;
+
     /// <summary>
     /// Seeds about three months of sample overhead expenses for one company and returns how many
     /// were added; returns 0 without writing anything when expenses already exist or no usable
@@ -65,9 +71,9 @@ public partial class SeedDataService : ISeedDataService
         await SeedExpenseAsync(now.AddDays(-3), null, rent ?? defaultCat, bank, CoreEnums.PaymentMethod.Check, 2400.00m, "Shop rent — current month");
 
         // Monthly utilities
-        await SeedExpenseAsync(now.AddDays(-88), null, utilities ?? defaultCat, bank, CoreEnums.PaymentMethod.EFT, 218.44m, "Natural gas — 3 months ago");
-        await SeedExpenseAsync(now.AddDays(-58), null, utilities ?? defaultCat, bank, CoreEnums.PaymentMethod.EFT, 241.60m, "Natural gas — 2 months ago");
-        await SeedExpenseAsync(now.AddDays(-28), null, utilities ?? defaultCat, bank, CoreEnums.PaymentMethod.EFT, 196.30m, "Natural gas — last month");
+        await SeedExpenseAsync(now.AddDays(-88), null, utilities ?? defaultCat, bank, CoreEnums.PaymentMethod.BankTransferACH, 218.44m, "Natural gas — 3 months ago");
+        await SeedExpenseAsync(now.AddDays(-58), null, utilities ?? defaultCat, bank, CoreEnums.PaymentMethod.BankTransferACH, 241.60m, "Natural gas — 2 months ago");
+        await SeedExpenseAsync(now.AddDays(-28), null, utilities ?? defaultCat, bank, CoreEnums.PaymentMethod.BankTransferACH, 196.30m, "Natural gas — last month");
 
         // Insurance
         await SeedExpenseAsync(now.AddDays(-90), null, insurance ?? defaultCat, bank, CoreEnums.PaymentMethod.Check, 785.00m, "Business liability insurance — quarterly premium Q1");
@@ -76,30 +82,56 @@ public partial class SeedDataService : ISeedDataService
         await SeedExpenseAsync(now.AddDays(-1), null, insurance ?? defaultCat, bank, CoreEnums.PaymentMethod.Check, 785.00m, "Business liability insurance — quarterly premium Q2");
 
         // Marketing
-        await SeedExpenseAsync(now.AddDays(-80), null, marketing ?? defaultCat, cardAccount, CoreEnums.PaymentMethod.CreditCard, 150.00m, "Google Ads — local search campaign");
-        await SeedExpenseAsync(now.AddDays(-50), null, marketing ?? defaultCat, cardAccount, CoreEnums.PaymentMethod.CreditCard, 150.00m, "Google Ads — local search campaign");
-        await SeedExpenseAsync(now.AddDays(-20), null, marketing ?? defaultCat, cardAccount, CoreEnums.PaymentMethod.CreditCard, 175.00m, "Google Ads — expanded local campaign");
-        await SeedExpenseAsync(now.AddDays(-15), null, marketing ?? defaultCat, cardAccount, CoreEnums.PaymentMethod.CreditCard, 89.00m, "Yelp advertising — monthly");
-        await SeedExpenseAsync(now.AddDays(-5), null, marketing ?? defaultCat, cardAccount, CoreEnums.PaymentMethod.CreditCard, 175.00m, "Google Ads — current month");
+        await SeedExpenseAsync(now.AddDays(-80), null, marketing ?? defaultCat, cardAccount, CoreEnums.PaymentMethod.CreditDebitCard, 150.00m, "Google Ads — local search campaign");
+        await SeedExpenseAsync(now.AddDays(-50), null, marketing ?? defaultCat, cardAccount, CoreEnums.PaymentMethod.CreditDebitCard, 150.00m, "Google Ads — local search campaign");
+        await SeedExpenseAsync(now.AddDays(-20), null, marketing ?? defaultCat, cardAccount, CoreEnums.PaymentMethod.CreditDebitCard, 175.00m, "Google Ads — expanded local campaign");
+        await SeedExpenseAsync(now.AddDays(-15), null, marketing ?? defaultCat, cardAccount, CoreEnums.PaymentMethod.CreditDebitCard, 89.00m, "Yelp advertising — monthly");
+        await SeedExpenseAsync(now.AddDays(-5), null, marketing ?? defaultCat, cardAccount, CoreEnums.PaymentMethod.CreditDebitCard, 175.00m, "Google Ads — current month");
 
         // Software subscription
-        await SeedExpenseAsync(now.AddDays(-90), null, office ?? defaultCat, cardAccount, CoreEnums.PaymentMethod.CreditCard, 29.00m, "QuickBooks subscription — monthly");
-        await SeedExpenseAsync(now.AddDays(-60), null, office ?? defaultCat, cardAccount, CoreEnums.PaymentMethod.CreditCard, 29.00m, "QuickBooks subscription — monthly");
-        await SeedExpenseAsync(now.AddDays(-30), null, office ?? defaultCat, cardAccount, CoreEnums.PaymentMethod.CreditCard, 29.00m, "QuickBooks subscription — monthly");
-        await SeedExpenseAsync(now.AddDays(-2), null, office ?? defaultCat, cardAccount, CoreEnums.PaymentMethod.CreditCard, 29.00m, "QuickBooks subscription — monthly");
+        await SeedExpenseAsync(now.AddDays(-90), null, office ?? defaultCat, cardAccount, CoreEnums.PaymentMethod.CreditDebitCard, 29.00m, "QuickBooks subscription — monthly");
+        await SeedExpenseAsync(now.AddDays(-60), null, office ?? defaultCat, cardAccount, CoreEnums.PaymentMethod.CreditDebitCard, 29.00m, "QuickBooks subscription — monthly");
+        await SeedExpenseAsync(now.AddDays(-30), null, office ?? defaultCat, cardAccount, CoreEnums.PaymentMethod.CreditDebitCard, 29.00m, "QuickBooks subscription — monthly");
+        await SeedExpenseAsync(now.AddDays(-2), null, office ?? defaultCat, cardAccount, CoreEnums.PaymentMethod.CreditDebitCard, 29.00m, "QuickBooks subscription — monthly");
 
         // Office supplies — linked to a vendor
         var v1 = vendors.FirstOrDefault();
-        await SeedExpenseAsync(now.AddDays(-75), v1?.Id, officeCat, cardAccount, CoreEnums.PaymentMethod.CreditCard, 63.40m, "Office supplies — printer paper, labels, pens");
-        await SeedExpenseAsync(now.AddDays(-8), v1?.Id, officeCat, cardAccount, CoreEnums.PaymentMethod.CreditCard, 47.83m, "Office supplies — printer paper, pens, labels");
+        await SeedExpenseAsync(now.AddDays(-75), v1?.Id, officeCat, cardAccount, CoreEnums.PaymentMethod.CreditDebitCard, 63.40m, "Office supplies — printer paper, labels, pens");
+        await SeedExpenseAsync(now.AddDays(-8), v1?.Id, officeCat, cardAccount, CoreEnums.PaymentMethod.CreditDebitCard, 47.83m, "Office supplies — printer paper, pens, labels");
 
         // Card processing fees
-        await SeedExpenseAsync(now.AddDays(-85), null, cardFees ?? defaultCat, bank, CoreEnums.PaymentMethod.EFT, 28.50m, "Monthly card processing fees");
-        await SeedExpenseAsync(now.AddDays(-55), null, cardFees ?? defaultCat, bank, CoreEnums.PaymentMethod.EFT, 31.20m, "Monthly card processing fees");
-        await SeedExpenseAsync(now.AddDays(-25), null, cardFees ?? defaultCat, bank, CoreEnums.PaymentMethod.EFT, 29.80m, "Monthly card processing fees");
-        await SeedExpenseAsync(now.AddDays(-3), null, cardFees ?? defaultCat, bank, CoreEnums.PaymentMethod.EFT, 32.15m, "Monthly card processing fees");
+        await SeedExpenseAsync(now.AddDays(-85), null, cardFees ?? defaultCat, bank, CoreEnums.PaymentMethod.BankTransferACH, 28.50m, "Monthly card processing fees");
+        await SeedExpenseAsync(now.AddDays(-55), null, cardFees ?? defaultCat, bank, CoreEnums.PaymentMethod.BankTransferACH, 31.20m, "Monthly card processing fees");
+        await SeedExpenseAsync(now.AddDays(-25), null, cardFees ?? defaultCat, bank, CoreEnums.PaymentMethod.BankTransferACH, 29.80m, "Monthly card processing fees");
+        await SeedExpenseAsync(now.AddDays(-3), null, cardFees ?? defaultCat, bank, CoreEnums.PaymentMethod.BankTransferACH, 32.15m, "Monthly card processing fees");
 
         // The count reflects the expenses the helper reported as seeded, which is at most 24.
         return _seeded;
+    }
+
+    /// <summary>
+    /// Saves one expense numbered from the current run's prefix and sequence, under the company
+    /// that owns the expense account, and counts it in <see cref="_seeded"/>.
+    /// </summary>
+    private async Task SeedExpenseAsync(DateTime date, int? vendorId, Account expenseAccount, Account paymentAccount,
+        CoreEnums.PaymentMethod paymentMethod, decimal amount, string memo)
+    {
+        var expense = new Expense
+        {
+            ExpenseNumber = $"{_expensePrefix}{_expSeq++:D3}",
+            Date = date,
+            VendorId = vendorId,
+            ExpenseAccountId = expenseAccount.Id,
+            PaymentAccountId = paymentAccount.Id,
+            PaymentMethod = paymentMethod,
+            Amount = amount,
+            Memo = memo,
+            CompanyId = expenseAccount.CompanyId,
+            CreatedAt = date
+        };
+
+        await _context.Set<Expense>().AddAsync(expense);
+        await _context.SaveChangesAsync();
+        _seeded++;
     }
 }

@@ -67,42 +67,124 @@ public partial class SeedDataService : ISeedDataService
         }
 
         // Paid.
-        await SeedOneAsync(InvoiceStatus.Paid, 88, 30, 0m, "Net 30", "Thank you for your business!", PaymentMethod.Card, null);
+        await SeedOneAsync(InvoiceStatus.Paid, 88, 30, 0m, "Net 30", "Thank you for your business!", PaymentMethod.CreditDebitCard, null);
         // Tax alternates between 0 and 7.50, and the check references are fixed strings, so
         // repeated seeding across companies reuses them.
         await SeedOneAsync(InvoiceStatus.Paid, 84, 30, 7.50m, "Net 30", "Thank you for your business!", PaymentMethod.Check, "CHK-1041");
         await SeedOneAsync(InvoiceStatus.Paid, 80, 14, 0m, "Net 14", "Thank you!", PaymentMethod.Cash, null);
-        await SeedOneAsync(InvoiceStatus.Paid, 76, 30, 7.50m, "Net 30", "Thank you for your business!", PaymentMethod.Card, null);
-        await SeedOneAsync(InvoiceStatus.Paid, 72, 30, 0m, "Net 30", "Thank you!", PaymentMethod.Zelle, null);
+        await SeedOneAsync(InvoiceStatus.Paid, 76, 30, 7.50m, "Net 30", "Thank you for your business!", PaymentMethod.CreditDebitCard, null);
+        await SeedOneAsync(InvoiceStatus.Paid, 72, 30, 0m, "Net 30", "Thank you!", PaymentMethod.DigitalPayment, null);
         await SeedOneAsync(InvoiceStatus.Paid, 68, 30, 7.50m, "Net 30", "Thank you for your business!", PaymentMethod.Check, "CHK-1044");
-        await SeedOneAsync(InvoiceStatus.Paid, 62, 30, 0m, "Net 30", "Thank you!", PaymentMethod.Card, null);
+        await SeedOneAsync(InvoiceStatus.Paid, 62, 30, 0m, "Net 30", "Thank you!", PaymentMethod.CreditDebitCard, null);
         await SeedOneAsync(InvoiceStatus.Paid, 58, 30, 7.50m, "Net 30", "Thank you for your business!", PaymentMethod.Check, "CHK-1048");
         await SeedOneAsync(InvoiceStatus.Paid, 55, 14, 0m, "Due on receipt", "Paid on completion.", PaymentMethod.Cash, null);
-        await SeedOneAsync(InvoiceStatus.Paid, 51, 30, 7.50m, "Net 30", "Thank you!", PaymentMethod.Card, null);
-        await SeedOneAsync(InvoiceStatus.Paid, 47, 30, 0m, "Net 30", "Thank you for your business!", PaymentMethod.Zelle, null);
+        await SeedOneAsync(InvoiceStatus.Paid, 51, 30, 7.50m, "Net 30", "Thank you!", PaymentMethod.CreditDebitCard, null);
+        await SeedOneAsync(InvoiceStatus.Paid, 47, 30, 0m, "Net 30", "Thank you for your business!", PaymentMethod.DigitalPayment, null);
         await SeedOneAsync(InvoiceStatus.Paid, 43, 30, 7.50m, "Net 30", "Thank you!", PaymentMethod.Check, "CHK-1052");
         // Partially paid.
         await SeedOneAsync(InvoiceStatus.PartiallyPaid, 40, 30, 0m, "Net 30", "50% deposit received — balance due.", PaymentMethod.Check, "CHK-1053");
-        await SeedOneAsync(InvoiceStatus.PartiallyPaid, 37, 30, 7.50m, "Net 30", "Deposit on file — balance due on pickup.", PaymentMethod.Card, null);
+        await SeedOneAsync(InvoiceStatus.PartiallyPaid, 37, 30, 7.50m, "Net 30", "Deposit on file — balance due on pickup.", PaymentMethod.CreditDebitCard, null);
         // Paid.
-        await SeedOneAsync(InvoiceStatus.Paid, 32, 30, 0m, "Net 30", "Thank you!", PaymentMethod.Card, null);
+        await SeedOneAsync(InvoiceStatus.Paid, 32, 30, 0m, "Net 30", "Thank you!", PaymentMethod.CreditDebitCard, null);
         await SeedOneAsync(InvoiceStatus.Paid, 28, 30, 7.50m, "Net 30", "Thank you for your business!", PaymentMethod.Check, "CHK-1056");
         await SeedOneAsync(InvoiceStatus.Paid, 24, 14, 0m, "Net 14", "Thank you!", PaymentMethod.Cash, null);
-        await SeedOneAsync(InvoiceStatus.Paid, 20, 30, 7.50m, "Net 30", "Thank you for your business!", PaymentMethod.Card, null);
-        await SeedOneAsync(InvoiceStatus.Paid, 16, 30, 0m, "Net 30", "Thank you!", PaymentMethod.Zelle, null);
+        await SeedOneAsync(InvoiceStatus.Paid, 20, 30, 7.50m, "Net 30", "Thank you for your business!", PaymentMethod.CreditDebitCard, null);
+        await SeedOneAsync(InvoiceStatus.Paid, 16, 30, 0m, "Net 30", "Thank you!", PaymentMethod.DigitalPayment, null);
         // Partially paid.
         await SeedOneAsync(InvoiceStatus.PartiallyPaid, 14, 30, 7.50m, "Net 30", "50% deposit received.", PaymentMethod.Check, "CHK-1060");
-        await SeedOneAsync(InvoiceStatus.PartiallyPaid, 11, 30, 0m, "Net 30", "50% deposit — balance due on completion.", PaymentMethod.Card, null);
+        await SeedOneAsync(InvoiceStatus.PartiallyPaid, 11, 30, 0m, "Net 30", "50% deposit — balance due on completion.", PaymentMethod.CreditDebitCard, null);
         // Sent.
-        await SeedOneAsync(InvoiceStatus.Sent, 9, 30, 7.50m, "Net 30", "Payment due within 30 days.", PaymentMethod.Card, null);
-        await SeedOneAsync(InvoiceStatus.Sent, 6, 30, 0m, "Net 30", "Payment due within 30 days.", PaymentMethod.Card, null);
+        await SeedOneAsync(InvoiceStatus.Sent, 9, 30, 7.50m, "Net 30", "Payment due within 30 days.", PaymentMethod.CreditDebitCard, null);
+        await SeedOneAsync(InvoiceStatus.Sent, 6, 30, 0m, "Net 30", "Payment due within 30 days.", PaymentMethod.CreditDebitCard, null);
         // This Sent invoice is dated 35 days back on Net 14 terms, so it is already past due,
         // unlike the other Sent ones.
-        await SeedOneAsync(InvoiceStatus.Sent, 35, 14, 7.50m, "Net 14", "PAST DUE — please remit payment immediately.", PaymentMethod.Card, null);
-        await SeedOneAsync(InvoiceStatus.Sent, 4, 30, 0m, "Net 30", "Payment due within 30 days.", PaymentMethod.Card, null);
-        await SeedOneAsync(InvoiceStatus.Sent, 2, 30, 7.50m, "Net 30", "Payment due within 30 days.", PaymentMethod.Card, null);
+        await SeedOneAsync(InvoiceStatus.Sent, 35, 14, 7.50m, "Net 14", "PAST DUE — please remit payment immediately.", PaymentMethod.CreditDebitCard, null);
+        await SeedOneAsync(InvoiceStatus.Sent, 4, 30, 0m, "Net 30", "Payment due within 30 days.", PaymentMethod.CreditDebitCard, null);
+        await SeedOneAsync(InvoiceStatus.Sent, 2, 30, 7.50m, "Net 30", "Payment due within 30 days.", PaymentMethod.CreditDebitCard, null);
         // Draft.
-        await SeedOneAsync(InvoiceStatus.Draft, 1, 30, 0m, "Net 30", null, PaymentMethod.Card, null);
+        await SeedOneAsync(InvoiceStatus.Draft, 1, 30, 0m, "Net 30", null, PaymentMethod.CreditDebitCard, null);
         return seeded;
+    }
+
+    /// <summary>
+    /// Saves one demo invoice for a job: its lines copy the job's items (or one line for the job
+    /// price when it has none), tax is <paramref name="taxPercent"/> percent of the subtotal, a Paid
+    /// invoice gets one payment for its total and a PartiallyPaid one a payment for half of it.
+    /// </summary>
+    private async Task MakeAsync(int companyId, int customerId, Job job, InvoiceStatus status, int daysAgo, int payDays,
+        string invoiceNumber, decimal taxPercent, string terms, string? notes, Account? revenueAccount,
+        Account? checkingAccount, Account? salesTaxAccount, ApplicationUser? preparedBy,
+        PaymentMethod paymentMethod, string? reference)
+    {
+        var invoiceDate = DateTime.UtcNow.AddDays(-daysAgo);
+
+        var items = job.JobItems.Select((ji, n) => new InvoiceItem
+        {
+            SourceJobItemId = ji.Id,
+            Description = ji.Description,
+            Quantity = ji.Quantity,
+            UnitPrice = ji.UnitPrice,
+            TotalPrice = ji.TotalPrice,
+            ColorName = ji.ColorName,
+            DisplayOrder = n + 1,
+            RevenueAccountId = revenueAccount?.Id,
+            CompanyId = companyId
+        }).ToList();
+        if (items.Count == 0)
+        {
+            items.Add(new InvoiceItem { Description = job.Description, Quantity = 1, UnitPrice = job.FinalPrice, TotalPrice = job.FinalPrice,
+                DisplayOrder = 1, RevenueAccountId = revenueAccount?.Id, CompanyId = companyId });
+        }
+
+        var subTotal = items.Sum(i => i.TotalPrice);
+        var taxAmount = Math.Round(subTotal * taxPercent / 100m, 2);
+        var total = subTotal + taxAmount;
+        var amountPaid = status == InvoiceStatus.Paid ? total
+            : status == InvoiceStatus.PartiallyPaid ? Math.Round(total / 2m, 2)
+            : 0m;
+        // A full payment arrives at the end of the terms, or today if they have not run out yet; a
+        // deposit on the invoice date.
+        var paymentDate = status == InvoiceStatus.Paid ? invoiceDate.AddDays(Math.Min(payDays, daysAgo)) : invoiceDate;
+
+        var invoice = new Invoice
+        {
+            InvoiceNumber = invoiceNumber,
+            JobId = job.Id,
+            CustomerId = customerId,
+            PreparedById = preparedBy?.Id,
+            Status = status,
+            InvoiceDate = invoiceDate,
+            DueDate = invoiceDate.AddDays(payDays),
+            SentDate = status == InvoiceStatus.Draft ? null : invoiceDate,
+            PaidDate = status == InvoiceStatus.Paid ? paymentDate : null,
+            SubTotal = subTotal,
+            TaxPercent = taxPercent,
+            TaxAmount = taxAmount,
+            Total = total,
+            AmountPaid = amountPaid,
+            Terms = terms,
+            Notes = notes,
+            SalesTaxAccountId = salesTaxAccount?.Id,
+            InvoiceItems = items,
+            CompanyId = companyId,
+            CreatedAt = invoiceDate
+        };
+
+        if (amountPaid > 0)
+        {
+            invoice.Payments.Add(new Payment
+            {
+                Amount = amountPaid,
+                PaymentDate = paymentDate,
+                PaymentMethod = paymentMethod,
+                Reference = reference,
+                RecordedById = preparedBy?.Id,
+                DepositAccountId = checkingAccount?.Id,
+                CompanyId = companyId
+            });
+        }
+
+        await _context.Set<Invoice>().AddAsync(invoice);
+        await _context.SaveChangesAsync();
     }
 }

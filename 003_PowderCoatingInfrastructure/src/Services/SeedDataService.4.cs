@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Data.SqlClient;
 using PowderCoating.Core.Entities;
+using PowderCoating.Core.Enums;
 using PowderCoating.Application.Interfaces;
 using PowderCoating.Infrastructure.Data;
 
@@ -132,7 +133,8 @@ public partial class SeedDataService : ISeedDataService
             }
             
             // Seed SuperAdmin users
-            var superAdminsSeeded = await SeedSuperAdminUsersAsync(defaultCompany);
+            var superAdminsSeeded = await SeedSuperAdminUsersAsync(defaultCompany
+                ?? await _context.Companies.IgnoreQueryFilters().FirstAsync(c => c.CompanyCode == "DEMO"));
             if (superAdminsSeeded > 0)
             {
                 details.Add($"✓ {superAdminsSeeded} SuperAdmin user(s) created");
@@ -359,9 +361,9 @@ public partial class SeedDataService : ISeedDataService
         await RunSeeder("Jobs", details, errors, result, () => SeedJobsAsync(company));
         await RunSeeder("Job history", details, errors, result, () => SeedJobStatusHistoryAsync(company));
         await RunSeeder("Inv. txns", details, errors, result, () => SeedInventoryTransactionsAsync(company));
-        await RunSeeder("Invoices", details, errors, result, () => SeedInvoicesAsync(company));
-        await RunSeeder("Vendor bills", details, errors, result, () => SeedBillsAsync(company));
-        await RunSeeder("Expenses", details, errors, result, () => SeedExpensesAsync(company));
+        await RunSeeder("Invoices", details, errors, result, () => SeedDemoInvoicesAsync(company));
+        await RunSeeder("Vendor bills", details, errors, result, () => SeedTestDataAsync(company));
+        await RunSeeder("Expenses", details, errors, result, () => SeedExpenseDataAsync(company));
         await RunSeeder("Appointments", details, errors, result, () => SeedAppointmentsAsync(company));
 
         // Demo user accounts belong only to the company whose code is DEMO. Other companies get
@@ -453,7 +455,7 @@ public partial class SeedDataService : ISeedDataService
                 ZipCode = "90210",
                 IsActive = true,
                 SubscriptionStartDate = DateTime.UtcNow,
-                SubscriptionPlan = SubscriptionPlan.Professional,
+                SubscriptionPlan = (int)SubscriptionPlan.Pro,
                 TimeZone = "America/New_York",
                 CreatedAt = DateTime.UtcNow,
                 CompanyId = 0

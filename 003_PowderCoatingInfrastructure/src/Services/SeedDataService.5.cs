@@ -1,6 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using PowderCoating.Application.Interfaces;
 using PowderCoating.Core.Entities;
+using PowderCoating.Core.Enums;
 using PowderCoating.Infrastructure.Data;
 
 namespace PowderCoating.Infrastructure.Services;
@@ -461,6 +462,161 @@ public partial class SeedDataService : ISeedDataService
         await _context.SaveChangesAsync();
 
         return pricingTiers.Count;
+    }
+
+    /// <summary>
+    /// Seeds one customer per entry of <see cref="SeededCustomerEmails"/>: the first 15 are
+    /// commercial accounts, the rest residential. Returns how many were inserted plus one warning
+    /// per customer that failed to save; returns (0, empty) when the company already has any
+    /// non-deleted customer.
+    /// </summary>
+    private async Task<(int seededCount, List<string> warnings)> SeedCustomersAsync(Company company)
+    {
+        var warnings = new List<string>();
+        int seededCount = 0;
+
+        var existingCustomerCount = await _context.Customers
+            .IgnoreQueryFilters()
+            .CountAsync(c => c.CompanyId == company.Id && !c.IsDeleted);
+
+        if (existingCustomerCount > 0)
+        {
+            return (0, warnings);
+        }
+
+        var tiers = await _context.Set<PricingTier>()
+            .IgnoreQueryFilters()
+            .Where(t => t.CompanyId == company.Id && !t.IsDeleted)
+            .OrderBy(t => t.DiscountPercent)
+            .ToListAsync();
+
+        // (business name, contact first name, contact last name), in the order of
+        // SeededCustomerEmails. Residential customers carry no business name.
+        (string? Business, string First, string Last)[] names =
+        [
+            ("Acme Manufacturing", "John", "Smith"), ("Precision Auto Works", "Sarah", "Johnson"),
+            ("Urban Railings & Ironworks", "Michael", "Chen"), ("FitEquip Solutions", "Laura", "Martinez"),
+            ("Metro Transit Authority", "David", "Williams"), ("Classic Wheels Restoration", "Robert", "Taylor"),
+            ("Industrial Furniture Co.", "Jennifer", "Anderson"), ("Motorsports Custom", "Chris", "Brown"),
+            ("Green Energy Systems", "Amanda", "Davis"), ("Heritage Metal Works", "Thomas", "Miller"),
+            ("Marine Equipment Supply", "Patricia", "Wilson"), ("Commercial HVAC Services", "Kevin", "Garcia"),
+            ("Playground USA", "Nicole", "Martinez"), ("Office Systems Inc.", "Brian", "Lee"),
+            ("AG Equipment Co.", "Steven", "White"),
+            (null, "James", "Thompson"), (null, "Mary", "Harris"), (null, "William", "Clark"),
+            (null, "Emily", "Lewis"), (null, "Richard", "Walker"), (null, "Barbara", "Hall"),
+            (null, "Joseph", "Allen"), (null, "Susan", "Young"), (null, "Charles", "King"),
+            (null, "Linda", "Wright"),
+        ];
+
+        for (int i = 0; i < SeededCustomerEmails.Length; i++)
+        {
+            var (business, first, last) = names[i];
+            bool isCommercial = business != null;
+            var customer = new Customer
+            {
+                CompanyName = business ?? $"{first} {last}",
+                ContactFirstName = first,
+                ContactLastName = last,
+                Email = SeededCustomerEmails[i],
+                Phone = $"(555) {200 + i:D3}-{1000 + i * 37:D4}",
+                City = company.City,
+                State = company.State,
+                IsCommercial = isCommercial,
+                // The transit authority is a government body and does not pay sales tax.
+                IsTaxExempt = SeededCustomerEmails[i].EndsWith(".gov"),
+                CreditLimit = isCommercial ? 5000m : 0m,
+                PaymentTerms = isCommercial ? "Net 30" : "Due on receipt",
+                PricingTierId = isCommercial && tiers.Count > 0 ? tiers[i % tiers.Count].Id : null,
+                IsActive = true,
+                CompanyId = company.Id,
+                CreatedAt = DateTime.UtcNow
+            };
+
+            // Saved one by one, as the inventory items are, so a rejected row costs only itself.
+            try
+            {
+                await _context.Customers.AddAsync(customer);
+                await _context.SaveChangesAsync();
+                seededCount++;
+            }
+            catch (Exception ex)
+            {
+                warnings.Add($"⊘ Skipped: {customer.CompanyName} ({customer.Email}) - {GetFriendlyErrorMessage(ex, "customer")}");
+                if (_context.Entry(customer).State != EntityState.Detached)
+                    _context.Entry(customer).State = EntityState.Detached;
+            }
+        }
+
+        return (seededCount, warnings);
+    }
+
+    /// <summary>
+    /// Seeds one piece of shop equipment per entry of <see cref="SeededEquipmentSerials"/> and
+    /// returns how many were inserted, or 0 when the company already has any non-deleted equipment.
+    /// </summary>
+    private async Task<int> SeedEquipmentAsync(Company company)
+    {
+        var existingEquipmentCount = await _context.Equipment
+            .IgnoreQueryFilters()
+            .CountAsync(e => e.CompanyId == company.Id && !e.IsDeleted);
+
+        if (existingEquipmentCount > 0)
+        {
+            return 0;
+        }
+
+        // (name, type, manufacturer, model, purchase price, maintenance interval in days), in the
+        // order of SeededEquipmentSerials.
+        (string Name, string Type, string Manufacturer, string Model, decimal Price, int IntervalDays)[] specs =
+        [
+            ("Main Batch Oven", "Oven", "Reliant Finishing Systems", "RFS-2400", 38500m, 90),
+            ("Small Batch Oven", "Oven", "Reliant Finishing Systems", "RFS-1800", 24500m, 90),
+            ("Powder Spray Booth", "Spray Booth", "Nordson", "NOR-1200", 18500m, 30),
+            ("Cartridge Collector", "Spray Booth", "Col-Met", "CC-800", 9800m, 60),
+            ("Blast Cabinet", "Sandblaster", "Empire Abrasive", "Pro-Finish 4836", 7200m, 30),
+            ("Portable Blast Pot", "Sandblaster", "Clemco", "CLM-1012", 4600m, 60),
+            ("Rotary Screw Compressor", "Air Compressor", "Atlas Copco", "GA 7.5", 12800m, 90),
+            ("Refrigerated Air Dryer", "Air Compressor", "Atlas Copco", "PAC-500", 2400m, 180),
+            ("Hot Water Pressure Washer", "Pretreatment", "BE Power Equipment", "BE-4896", 3900m, 90),
+            ("Manual Powder Gun", "Coating Gun", "Gema", "OptiFlex 2", 5200m, 30),
+        ];
+
+        var now = DateTime.UtcNow;
+        var equipment = new List<Equipment>();
+        for (int i = 0; i < SeededEquipmentSerials.Length; i++)
+        {
+            var spec = specs[i];
+            var lastMaintenance = now.AddDays(-(10 + i * 7));
+            bool isOven = spec.Type == "Oven";
+            equipment.Add(new Equipment
+            {
+                EquipmentName = spec.Name,
+                EquipmentType = spec.Type,
+                EquipmentNumber = $"EQ-{i + 1:D3}",
+                Manufacturer = spec.Manufacturer,
+                Model = spec.Model,
+                SerialNumber = SeededEquipmentSerials[i],
+                PurchaseDate = now.AddYears(-1 - i % 4),
+                PurchasePrice = spec.Price,
+                WarrantyExpiration = now.AddYears(1 - i % 4),
+                Status = EquipmentStatus.Operational,
+                Location = isOven ? "Oven Bay" : "Shop Floor",
+                RecommendedMaintenanceIntervalDays = spec.IntervalDays,
+                LastMaintenanceDate = lastMaintenance,
+                NextScheduledMaintenance = lastMaintenance.AddDays(spec.IntervalDays),
+                MaxLoadSqFt = isOven ? (i == 0 ? 120m : 40m) : null,
+                OvenCycleMinutes = isOven ? (i == 0 ? 50 : 45) : null,
+                IsActive = true,
+                CompanyId = company.Id,
+                CreatedAt = now
+            });
+        }
+
+        // One save for all equipment, and a failure is not caught here.
+        await _context.Equipment.AddRangeAsync(equipment);
+        await _context.SaveChangesAsync();
+
+        return equipment.Count;
     }
 
     /// <summary>

@@ -11,6 +11,105 @@ namespace PowderCoating.Infrastructure.Services;
 public partial class SeedDataService : ISeedDataService
 {
     /// <summary>
+    /// Seeds 50 demo jobs spread over the workflow by <see cref="StageForIndex"/>, each with one to
+    /// three lines from <see cref="JobLineSeed"/>. Returns how many were added, or 0 when the
+    /// company already has jobs or lacks status lookups, priority lookups or customers.
+    /// </summary>
+    private async Task<int> SeedJobsAsync(Core.Entities.Company company)
+    {
+        var existingCount = await _context.Set<Job>()
+            .IgnoreQueryFilters()
+            .CountAsync(j => j.CompanyId == company.Id && !j.IsDeleted);
+
+        if (existingCount > 0) return 0;
+
+        var statusMap = await _context.Set<JobStatusLookup>()
+            .IgnoreQueryFilters()
+            .Where(s => s.CompanyId == company.Id && !s.IsDeleted)
+            .ToDictionaryAsync(s => s.StatusCode, s => s.Id);
+        var priorityMap = await _context.Set<JobPriorityLookup>()
+            .IgnoreQueryFilters()
+            .Where(p => p.CompanyId == company.Id && !p.IsDeleted)
+            .ToDictionaryAsync(p => p.PriorityCode, p => p.Id);
+
+        // The lookups must be seeded first; without them the indexers below would throw.
+        if (statusMap.Count == 0 || priorityMap.Count == 0) return 0;
+
+        // Ordered by Id so the i % Count round-robin gives each job the same customer on every run.
+        var customers = await _context.Set<Customer>()
+            .IgnoreQueryFilters()
+            .Where(c => c.CompanyId == company.Id && !c.IsDeleted)
+            .OrderBy(c => c.Id)
+            .ToListAsync();
+
+        if (customers.Count == 0) return 0;
+
+        var now = DateTime.UtcNow;
+        var prefix = $"JOB-{now:yy}{now.Month:D2}-";
+        var jobs = new List<Job>();
+
+        // StageForIndex covers indices 0 to 49, ending with DELIVERED, ON_HOLD and CANCELLED.
+        for (int i = 0; i < 50; i++)
+        {
+            var stage = StageForIndex(i);
+            var priority = PriorityForIndex(i);
+            bool isRush = priority == "RUSH";
+            // Jobs later in the workflow came in earlier: index 0 two days ago, index 49 ninety.
+            var intakeDate = now.AddDays(-(2 + (int)(i * 1.8)));
+
+            var items = new List<JobItem>();
+            for (int j = 0; j < 1 + i % 3; j++)
+            {
+                var line = JobLineSeed(i, j);
+                int qty = 1 + j % 2;
+                // Priced from the labor minutes at 2.25 a minute, e.g. 40 minutes gives 90.00.
+                var unitPrice = Math.Round(line.LaborMinutes * 2.25m, 2);
+                items.Add(new JobItem
+                {
+                    Description = line.Description,
+                    Quantity = qty,
+                    ColorName = line.ColorList,
+                    UnitPrice = unitPrice,
+                    TotalPrice = unitPrice * qty,
+                    RequiresSandblasting = line.FineBlasting,
+                    RequiresMasking = line.MaskingRequired,
+                    EstimatedMinutes = line.LaborMinutes,
+                    CompanyId = company.Id,
+                    CreatedAt = intakeDate
+                });
+            }
+
+            // Every job carries a price, so the invoice seeder finds enough priced jobs.
+            var total = items.Sum(it => it.TotalPrice);
+            jobs.Add(new Job
+            {
+                JobNumber = $"{prefix}{i + 1:D4}",
+                CustomerId = customers[i % customers.Count].Id,
+                JobStatusId = statusMap[stage],
+                JobPriorityId = priorityMap[priority],
+                Description = items[0].Description,
+                IntakeDate = intakeDate,
+                DueDate = intakeDate.AddDays(isRush ? 3 : 14),
+                // Work starts from IN_PREPARATION (index 11) on; indices 38 to 47 are finished.
+                StartedDate = i >= 11 && stage != "CANCELLED" ? intakeDate.AddDays(1) : null,
+                CompletedDate = i is >= 38 and <= 47 ? intakeDate.AddDays(isRush ? 3 : 10) : null,
+                QuotedPrice = total,
+                FinalPrice = total,
+                IsRushJob = isRush,
+                JobItems = items,
+                CompanyId = company.Id,
+                CreatedAt = intakeDate
+            });
+        }
+
+        // All jobs and their lines go in one save, so either all are stored or none are.
+        await _context.Set<Job>().AddRangeAsync(jobs);
+        await _context.SaveChangesAsync();
+
+        return jobs.Count;
+    }
+
+    /// <summary>
     /// Seeds job status history for a company with realistic progression patterns.
     /// </summary>
     private async Task<int> SeedJobStatusHistoryAsync(Core.Entities.Company company)

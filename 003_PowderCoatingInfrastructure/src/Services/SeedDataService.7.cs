@@ -127,7 +127,7 @@ public partial class SeedDataService : ISeedDataService
             {
                 ManufacturerName = "Powder Buy The Pound",
                 Domain = "powderbuythepound.com",
-                ProductUrlTemplate = null,
+                ProductUrlTemplate = string.Empty,
                 SlugTransform = "LowerHyphen",
                 IsActive = true,
                 Notes = "Complex slug; domain used for search URL selection only",

@@ -218,7 +218,7 @@ public partial class SeedDataService : ISeedDataService
 
                 if (seededCategories.Any())
                 {
-                    var categoryIds = seededCategories.Select(c => c.Id).ToList();
+                    var categoryIds = seededCategories.Select(c => (int?)c.Id).ToList();
 
                     // Every item in a seeded category is removed, including items a user added to
                     // that category later, because matching goes by category and not by item.

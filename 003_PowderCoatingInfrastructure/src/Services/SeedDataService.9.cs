@@ -177,4 +177,20 @@ public partial class SeedDataService : ISeedDataService
         < 65 => "REJECTED",
         _ => "EXPIRED",
     };
+
+    /// <summary>Quote status code for a seeded quote's position (see <see cref="StatusForIndex"/>).</summary>
+    internal static string GetQuoteStatusCode(int i) => StatusForIndex(i);
+
+    /// <summary>Item-description pool for a seeded quote's category (see <see cref="ItemDescsForCategory"/>).</summary>
+    internal static string[] GetQuoteJobTemplates(int category) => ItemDescsForCategory(category);
+
+    /// <summary>
+    /// Line spec for a seeded quote item: (Finish, RequiresSandblasting, RequiresMasking,
+    /// EstimatedMinutes, SurfaceAreaSqFt), read from the color palette entry of the same index.
+    /// </summary>
+    internal static (string, bool, bool, int, decimal) GetQuoteItemSpec(int i)
+    {
+        var spec = ColorPaletteSeed(i);
+        return (spec.ColorName, spec.FineBlasting, spec.MaskingRequired, spec.LaborMinutes, spec.UnitPrice);
+    }
 }

@@ -16,6 +16,13 @@ public class StripeConnectService : IStripeConnectService
     private string SecretKey => _configuration["Stripe:Connect:SecretKey"]!;
     private string ConnectClientId => _configuration["Stripe:Connect:ConnectClientId"]!;
 
+    // Stripe:ApiBase / Stripe:ConnectBase point the client elsewhere; empty means Stripe's own hosts.
+    private StripeClient CreateClient() => new StripeClient(SecretKey,
+        apiBase: NullIfEmpty(_configuration["Stripe:ApiBase"]),
+        connectBase: NullIfEmpty(_configuration["Stripe:ConnectBase"]));
+
+    private static string? NullIfEmpty(string? value) => string.IsNullOrWhiteSpace(value) ? null : value;
+
     public StripeConnectService(
         IConfiguration configuration,
         IUnitOfWork unitOfWork,
@@ -39,7 +46,7 @@ public class StripeConnectService : IStripeConnectService
     {
         try
         {
-            var service = new OAuthTokenService(new StripeClient(SecretKey));
+            var service = new OAuthTokenService(CreateClient());
             var response = await service.CreateAsync(new OAuthTokenCreateOptions
             {
                 GrantType = "authorization_code",
@@ -51,7 +58,7 @@ public class StripeConnectService : IStripeConnectService
                 return (false, "Company not found.");
 
             company.StripeAccountId = response.StripeUserId;
-            company.StripeConnectStatus = StripeConnectStatus.Connected;
+            company.StripeConnectStatus = StripeConnectStatus.Active;
             company.UpdatedAt = DateTime.UtcNow;
             await _unitOfWork.Companies.UpdateAsync(company);
             await _unitOfWork.CompleteAsync();
@@ -79,7 +86,7 @@ public class StripeConnectService : IStripeConnectService
 
             if (!string.IsNullOrEmpty(company.StripeAccountId))
             {
-                var service = new OAuthTokenService(new StripeClient(SecretKey));
+                var service = new OAuthTokenService(CreateClient());
                 await service.DeauthorizeAsync(new OAuthDeauthorizeOptions
                 {
                     ClientId = ConnectClientId,
@@ -88,7 +95,7 @@ public class StripeConnectService : IStripeConnectService
             }
 
             company.StripeAccountId = null;
-            company.StripeConnectStatus = StripeConnectStatus.Disconnected;
+            company.StripeConnectStatus = StripeConnectStatus.NotConnected;
             company.UpdatedAt = DateTime.UtcNow;
             await _unitOfWork.Companies.UpdateAsync(company);
             await _unitOfWork.CompleteAsync();
@@ -135,7 +142,7 @@ public class StripeConnectService : IStripeConnectService
                 }
             };
 
-            var service = new PaymentIntentService(new StripeClient(SecretKey));
+            var service = new PaymentIntentService(CreateClient());
             var requestOptions = new RequestOptions { StripeAccount = connectedAccountId };
             var paymentIntent = await service.CreateAsync(options, requestOptions);
 
@@ -181,7 +188,7 @@ public class StripeConnectService : IStripeConnectService
                 }
             };
 
-            var service = new PaymentIntentService(new StripeClient(SecretKey));
+            var service = new PaymentIntentService(CreateClient());
             var requestOptions = new RequestOptions { StripeAccount = connectedAccountId };
             var paymentIntent = await service.CreateAsync(options, requestOptions);
 

@@ -91,7 +91,7 @@ namespace PowderCoating.Infrastructure.Services
             {
                 Customer = stripeCustomerId,
                 Mode = "subscription",
-                PaymentMethodTypes = ["card"],
+                AllowedPaymentMethodTypes = ["card"],
                 LineItems =
                 [
                     new SessionLineItemOptions { Price = priceId, Quantity = 1 },
@@ -139,7 +139,7 @@ namespace PowderCoating.Infrastructure.Services
             {
                 CustomerEmail = email,
                 Mode = "subscription",
-                PaymentMethodTypes = ["card"],
+                AllowedPaymentMethodTypes = ["card"],
                 LineItems =
                 [
                     new SessionLineItemOptions { Price = priceId, Quantity = 1 },
@@ -292,7 +292,7 @@ namespace PowderCoating.Infrastructure.Services
             if (string.IsNullOrEmpty(company.StripeSubscriptionId))
                 throw new InvalidOperationException("No Stripe subscription ID on record. Complete a checkout first.");
 
-            var subService = new SubscriptionService();
+            var subService = new Stripe.SubscriptionService();
             var subscription = await subService.GetAsync(company.StripeSubscriptionId, new SubscriptionGetOptions
             {
                 Expand = ["items.data.price"]

@@ -60,7 +60,7 @@ public class SubscriptionService : ISubscriptionService
         return max == -1 || current < max;
     }
 
-    public async Task<(int Current, int Max)> GetUserCountAsync(int companyId)
+    public async Task<(int current, int max)> GetUserCountAsync(int companyId)
     {
         var (company, config) = await GetCompanyAndConfigAsync(companyId);
         // An unknown company gets max 0, so CanAddUserAsync returns false (0 < 0 fails) rather
@@ -80,7 +80,7 @@ public class SubscriptionService : ISubscriptionService
         return (current, max);
     }
 
-    public async Task<(int Current, int Max)> GetJobCountAsync(int companyId)
+    public async Task<(int current, int max)> GetJobCountAsync(int companyId)
     {
         var (company, config) = await GetCompanyAndConfigAsync(companyId);
         if (company == null) return (0, 0);
@@ -105,7 +105,7 @@ public class SubscriptionService : ISubscriptionService
         return (current, max);
     }
 
-    public async Task<(int Current, int Max)> GetCustomerCountAsync(int companyId)
+    public async Task<(int current, int max)> GetCustomerCountAsync(int companyId)
     {
         var (company, config) = await GetCompanyAndConfigAsync(companyId);
         if (company == null) return (0, 0);
@@ -120,7 +120,7 @@ public class SubscriptionService : ISubscriptionService
         return (current, max);
     }
 
-    public async Task<(int Current, int Max)> GetQuoteCountAsync(int companyId)
+    public async Task<(int current, int max)> GetQuoteCountAsync(int companyId)
     {
         var (company, config) = await GetCompanyAndConfigAsync(companyId);
         if (company == null) return (0, 0);
@@ -146,10 +146,10 @@ public class SubscriptionService : ISubscriptionService
     public async Task<SubscriptionStatus> GetStatusAsync(int companyId)
     {
         var company = await _unitOfWork.Companies.GetByIdAsync(companyId);
-        if (company == null) return SubscriptionStatus.Cancelled;
+        if (company == null) return SubscriptionStatus.Canceled;
 
         // Inactive companies stay Cancelled — admin disabled.
-        if (!company.IsActive) return SubscriptionStatus.Cancelled;
+        if (!company.IsActive) return SubscriptionStatus.Canceled;
 
         // Comped companies are always Active, regardless of trial/grace period
         // or any subscription end date.
@@ -178,7 +178,7 @@ public class SubscriptionService : ISubscriptionService
         return (int)(company.SubscriptionEndDate.Value.Date - now).TotalDays;
     }
 
-    public async Task<(int Current, int Max)> GetCatalogItemCountAsync(int companyId)
+    public async Task<(int current, int max)> GetCatalogItemCountAsync(int companyId)
     {
         // Unlike the user, job, customer and quote counts there is no early return for a missing
         // company; the count still runs and max falls through to -1 when there is no company and
@@ -201,7 +201,7 @@ public class SubscriptionService : ISubscriptionService
         return max == -1 || current < max;
     }
 
-    public async Task<(int Current, int Max)> GetJobPhotoCountAsync(int companyId, int jobId)
+    public async Task<(int current, int max)> GetJobPhotoCountAsync(int companyId, int jobId)
     {
         var (company, config) = await GetCompanyAndConfigAsync(companyId);
         // Comped companies bypass all caps. See the equivalent branch in GetStatusAsync.
@@ -231,7 +231,7 @@ public class SubscriptionService : ISubscriptionService
         return max == -1 || current < max;
     }
 
-    public async Task<(int Current, int Max)> GetQuotePhotoCountAsync(int companyId, int quoteId)
+    public async Task<(int current, int max)> GetQuotePhotoCountAsync(int companyId, int quoteId)
     {
         var (company, config) = await GetCompanyAndConfigAsync(companyId);
         // Comped companies bypass all caps. See the equivalent branch in GetStatusAsync.
@@ -289,7 +289,7 @@ public class SubscriptionService : ISubscriptionService
         return max == -1 || current < max;
     }
 
-    public async Task<(int Current, int Max)> GetAiPhotoQuoteUsageAsync(int companyId)
+    public async Task<(int current, int max)> GetAiPhotoQuoteUsageAsync(int companyId)
     {
         var (company, config) = await GetCompanyAndConfigAsync(companyId);
         if (company == null) return (0, 0);
