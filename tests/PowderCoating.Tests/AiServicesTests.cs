@@ -72,7 +72,7 @@ public class AiServicesTests(AppFixture app)
         Assert.Equal((90, 90, true, 90m), (b.EstimatedMinutes, b.MaterialMinMinutes, b.MinFloorApplied, b.LaborCost));
         Assert.Equal((true, 45, 30m, 45, 0m), (b.RequiresPreheat, b.PreheatMinutes, b.PreheatCost, b.OvenCycleMinutes, b.OvenCost));
         Assert.Equal((132.6m, 30m, 39.78m, 2.1m), (b.SubtotalBeforeComplexity, b.ComplexityPercent, b.ComplexityCharge, b.MarkupAmount));
-        Assert.Equal((172.38m, 172.38m, 344.76m), (b.UnitPrice, result.EstimatedUnitPrice, result.EstimatedTotal));
+        Assert.Equal((172.38m, 172.38m, 172.38m, 344.76m), (b.SubtotalBeforeMarkup, b.UnitPrice, result.EstimatedUnitPrice, result.EstimatedTotal));
     }
 
     [Fact]

@@ -479,7 +479,7 @@ Respond with the JSON object only.";
                 Complexity               = aiResult.Complexity,
                 ComplexityPercent        = Math.Round(complexityPercent * 100m, 1),
                 ComplexityCharge         = Math.Round(complexityCharge, 2),
-                SubtotalBeforeMarkup     = Math.Round(subtotalBeforeComplexity, 2),
+                SubtotalBeforeMarkup     = Math.Round(subtotalBeforeMarkup, 2),
                 MarkupPercent            = costs.GeneralMarkupPercentage,
                 MarkupAmount             = Math.Round(markupAmount, 2),
                 UnitPrice                = suggestedUnitPrice,
