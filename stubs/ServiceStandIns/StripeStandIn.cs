@@ -203,6 +203,18 @@ public static class StripeStandIn
                 return Ok(session);
             }
         });
+
+        // A test's own call: Stripe moves a subscription to another status (e.g. past_due after a failed renewal).
+        app.MapPost("/standin/stripe/subscriptions/{id}/status/{status}", (StandInState state, string id, string status) =>
+        {
+            lock (state)
+            {
+                if (!state.Stripe.Objects.TryGetValue(id, out var subscription) || subscription["object"]?.ToString() != "subscription")
+                    return Error(404, $"No such subscription: '{id}'", "id", "resource_missing");
+                subscription["status"] = status;
+                return Ok(subscription);
+            }
+        });
     }
 
     /// <summary>GET of one object; <c>expand[]</c> entries naming a top-level field holding a known id replace the id with that object.</summary>
