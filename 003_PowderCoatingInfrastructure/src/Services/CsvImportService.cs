@@ -2877,11 +2877,12 @@ public class CsvImportService : ICsvImportService
                     _unitOfWork.ClearChangeTracker();
                 }
             }
+
+            result.Success = result.SuccessCount > 0;
         }
         catch (Exception ex)
         {
-            // This path sets ErrorCount but leaves Success untouched. This method never assigns
-            // Success, so its value is whatever CsvImportResultDto starts with.
+            // This path sets ErrorCount but leaves Success untouched, so it stays false.
             result.Errors.Add($"Fatal error: {ex.Message}");
             result.ErrorCount++;
             _logger.LogError(ex, "Fatal error importing expenses for company {CompanyId}", companyId);
