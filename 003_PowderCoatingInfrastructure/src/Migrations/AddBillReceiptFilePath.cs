@@ -1,6 +1,7 @@
 #nullable disable
 
 using System;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using PowderCoating.Infrastructure.Data;
@@ -81,5 +82,8 @@ namespace PowderCoating.Infrastructure.Migrations
                 column: "CreatedAt",
                 value: new DateTime(2026, 4, 4, 15, 16, 32, 254, DateTimeKind.Utc).AddTicks(1968));
         }
+
+        /// <inheritdoc />
+        protected override void BuildTargetModel(ModelBuilder modelBuilder) => SeedDataTargetModel.Build(modelBuilder);
     }
 }

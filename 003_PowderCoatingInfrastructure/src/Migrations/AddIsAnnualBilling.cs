@@ -1,4 +1,5 @@
 using System;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using PowderCoating.Infrastructure.Data;
@@ -79,5 +80,8 @@ namespace PowderCoating.Infrastructure.Migrations
                 column: "CreatedAt",
                 value: new DateTime(2026, 4, 12, 17, 41, 53, 14, DateTimeKind.Utc).AddTicks(2161));
         }
+
+        /// <inheritdoc />
+        protected override void BuildTargetModel(ModelBuilder modelBuilder) => SeedDataTargetModel.Build(modelBuilder);
     }
 }

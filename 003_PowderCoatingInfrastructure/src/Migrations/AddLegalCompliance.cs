@@ -54,4 +54,6 @@ public partial class AddLegalCompliance : Microsoft.EntityFrameworkCore.Migratio
         migrationBuilder.UpdateData("PricingTiers", "Id", 2, "CreatedAt", new DateTime(2026, 4, 9, 1, 38, 18, 363, DateTimeKind.Utc).AddTicks(794));
         migrationBuilder.UpdateData("PricingTiers", "Id", 3, "CreatedAt", new DateTime(2026, 4, 9, 1, 38, 18, 363, DateTimeKind.Utc).AddTicks(795));
     }
+
+    protected override void BuildTargetModel(Microsoft.EntityFrameworkCore.ModelBuilder modelBuilder) => SeedDataTargetModel.Build(modelBuilder);
 }

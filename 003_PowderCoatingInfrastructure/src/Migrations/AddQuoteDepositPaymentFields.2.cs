@@ -7,8 +7,6 @@ using PowderCoating.Infrastructure.Data;
 
 namespace PowderCoating.Infrastructure.Migrations
 {
-    [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20260401125630_AddQuoteDepositPaymentFields")]
     public partial class AddQuoteDepositPaymentFields : Migration
     {
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using PowderCoating.Infrastructure.Data;
@@ -111,5 +112,8 @@ namespace PowderCoating.Infrastructure.Migrations
                 column: "CreatedAt",
                 value: new DateTime(2026, 3, 30, 23, 40, 30, 148, DateTimeKind.Utc).AddTicks(3170));
         }
+
+        /// <inheritdoc />
+        protected override void BuildTargetModel(ModelBuilder modelBuilder) => SeedDataTargetModel.Build(modelBuilder);
     }
 }

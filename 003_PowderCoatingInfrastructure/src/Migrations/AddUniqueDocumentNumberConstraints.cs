@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using PowderCoating.Infrastructure.Data;
@@ -24,46 +25,42 @@ namespace PowderCoating.Infrastructure.Migrations
             // Uniqueness is per company: companies 1 and 2 may each hold quote 1001, but a second
             // 1001 in company 1 fails to insert.
             migrationBuilder.CreateIndex(
-                name: "IX_Quotes_CompanyProfileId_QuoteNumber",
-                schema: "powdercoat",
+                name: "IX_Quotes_CompanyId_QuoteNumber",
                 table: "Quotes",
-                columns: new[] { "CompanyProfileId", "QuoteNumber" },
+                columns: new[] { "CompanyId", "QuoteNumber" },
                 unique: true);
 
             migrationBuilder.CreateIndex(
-                name: "IX_Invoices_CompanyProfileId_InvoiceNumber",
-                schema: "powdercoat",
+                name: "IX_Invoices_CompanyId_InvoiceNumber",
                 table: "Invoices",
-                columns: new[] { "CompanyProfileId", "InvoiceNumber" },
+                columns: new[] { "CompanyId", "InvoiceNumber" },
                 unique: true);
 
             migrationBuilder.CreateIndex(
-                name: "IX_Jobs_CompanyProfileId_JobNumber",
-                schema: "powdercoat",
+                name: "IX_Jobs_CompanyId_JobNumber",
                 table: "Jobs",
-                columns: new[] { "CompanyProfileId", "JobNumber" },
+                columns: new[] { "CompanyId", "JobNumber" },
                 unique: true);
         }
 
         /// <summary>
-        /// Index names and schema must match those created in Up, or the drop fails.
+        /// Index names must match those created in Up, or the drop fails.
         /// </summary>
         protected override void Down(MigrationBuilder migrationBuilder)
         {
             migrationBuilder.DropIndex(
-                name: "IX_Quotes_CompanyProfileId_QuoteNumber",
-                schema: "powdercoat",
+                name: "IX_Quotes_CompanyId_QuoteNumber",
                 table: "Quotes");
 
             migrationBuilder.DropIndex(
-                name: "IX_Invoices_CompanyProfileId_InvoiceNumber",
-                schema: "powdercoat",
+                name: "IX_Invoices_CompanyId_InvoiceNumber",
                 table: "Invoices");
 
             migrationBuilder.DropIndex(
-                name: "IX_Jobs_CompanyProfileId_JobNumber",
-                schema: "powdercoat",
+                name: "IX_Jobs_CompanyId_JobNumber",
                 table: "Jobs");
         }
+
+        protected override void BuildTargetModel(ModelBuilder modelBuilder) => SeedDataTargetModel.Build(modelBuilder);
     }
 }

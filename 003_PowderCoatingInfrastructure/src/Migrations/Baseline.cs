@@ -1,4 +1,5 @@
 using System;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using PowderCoating.Infrastructure.Data;
@@ -68,5 +69,8 @@ namespace PowderCoating.Infrastructure.Migrations
                 column: "CreatedAt",
                 value: new DateTime(2026, 3, 16, 14, 27, 16, 805, DateTimeKind.Utc).AddTicks(2846));
         }
+
+        /// <inheritdoc />
+        protected override void BuildTargetModel(ModelBuilder modelBuilder) => SeedDataTargetModel.Build(modelBuilder);
     }
 }

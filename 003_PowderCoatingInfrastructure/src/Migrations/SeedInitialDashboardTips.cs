@@ -1,4 +1,7 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
+using PowderCoating.Infrastructure.Data;
 
 #nullable disable
 
@@ -9,6 +12,8 @@ namespace PowderCoating.Infrastructure.Migrations
     /// table and creates no schema, so this migration must run after the one that creates that
     /// table.
     /// </summary>
+    [DbContext(typeof(ApplicationDbContext))]
+    [Migration("20260403000650_SeedInitialDashboardTips")]
     public class SeedInitialDashboardTips : Migration
     {
         /// <summary>
@@ -97,5 +102,7 @@ END
             // seeded list, because the table is empty again and the IF NOT EXISTS guard passes.
             migrationBuilder.Sql("DELETE FROM [DashboardTips]");
         }
+
+        protected override void BuildTargetModel(ModelBuilder modelBuilder) => SeedDataTargetModel.Build(modelBuilder);
     }
 }
