@@ -598,6 +598,38 @@ public class NotificationService : INotificationService
 
     public async Task NotifySmsConsentGrantedAsync(Customer customer)
     {
+        try
+        {
+            // Only a customer who opted into SMS and has a mobile number gets the confirmation.
+            if (!customer.NotifyBySms || string.IsNullOrWhiteSpace(customer.MobilePhone)) return;
+
+            var (companyName, _) = await GetCompanyAsync(customer.CompanyId);
+            var customerName = GetCustomerDisplayName(customer);
+            var consentValues = new Dictionary<string, string>
+            {
+                ["companyName"] = companyName,
+                ["customerName"] = customerName
+            };
+            // Without a company template the built-in enrolment text (the job-accepted SMS) is sent.
+            var message = await GetRenderedSmsAsync(
+                customer.CompanyId, NotificationType.SmsConsentConfirmation, consentValues,
+                RenderTemplate(DefaultTemplates.Get(NotificationType.JobAccepted, NotificationChannel.Sms)!.Value.Body, consentValues));
+
+            var (sent, error) = await _smsService.SendSmsAsync(customer.MobilePhone, message);
+
+            await WriteLog(new NotificationLog
+            {
+                Channel = NotificationChannel.Sms, NotificationType = NotificationType.SmsConsentConfirmation,
+                Status = sent ? NotificationStatus.Sent : NotificationStatus.Failed,
+                RecipientName = customerName, Recipient = customer.MobilePhone,
+                Message = message, ErrorMessage = error, SentAt = DateTime.UtcNow,
+                CustomerId = customer.Id, CompanyId = customer.CompanyId
+            });
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "NotifySmsConsentGrantedAsync failed for customer {CustomerId}", customer.Id);
+        }
     }
 
     // ----- Template helpers -----
