@@ -9,7 +9,8 @@ namespace SqlServerStandIn;
 
 /// <summary>
 /// Passes everything to the wrapped SqliteCommand, except that its parameter collection copies
-/// parameters of other providers into SqliteParameters.
+/// parameters of other providers into SqliteParameters, and a duplicate-key failure is raised with
+/// SQL Server's wording.
 /// </summary>
 internal sealed class StandInCommand : DbCommand
 {
@@ -73,22 +74,57 @@ internal sealed class StandInCommand : DbCommand
 
     protected override DbParameter CreateDbParameter() => _command.CreateParameter();
 
-    public override int ExecuteNonQuery() => _command.ExecuteNonQuery();
+    public override int ExecuteNonQuery() => Run(() => _command.ExecuteNonQuery());
 
-    public override object? ExecuteScalar() => _command.ExecuteScalar();
+    public override object? ExecuteScalar() => Run(() => _command.ExecuteScalar());
 
     protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
-        => _command.ExecuteReader(behavior);
+        => Run(() => _command.ExecuteReader(behavior));
 
     public override Task<int> ExecuteNonQueryAsync(CancellationToken cancellationToken)
-        => _command.ExecuteNonQueryAsync(cancellationToken);
+        => RunAsync(() => _command.ExecuteNonQueryAsync(cancellationToken));
 
     public override Task<object?> ExecuteScalarAsync(CancellationToken cancellationToken)
-        => _command.ExecuteScalarAsync(cancellationToken);
+        => RunAsync(() => _command.ExecuteScalarAsync(cancellationToken));
 
     protected override async Task<DbDataReader> ExecuteDbDataReaderAsync(
         CommandBehavior behavior, CancellationToken cancellationToken)
-        => await _command.ExecuteReaderAsync(behavior, cancellationToken);
+        => await RunAsync(async () => (DbDataReader)await _command.ExecuteReaderAsync(behavior, cancellationToken));
+
+    // SQLITE_CONSTRAINT_UNIQUE and SQLITE_CONSTRAINT_PRIMARYKEY.
+    private static bool IsDuplicateKey(SqliteException exception)
+        => exception.SqliteExtendedErrorCode is 2067 or 1555;
+
+    /// <summary>
+    /// SQL Server reports a unique-index violation as "Cannot insert duplicate key row"; the same
+    /// failure on SQLite carries that wording ahead of SQLite's own text.
+    /// </summary>
+    private static SqliteException DuplicateKey(SqliteException exception)
+        => new($"Cannot insert duplicate key row. {exception.Message}", exception.SqliteErrorCode, exception.SqliteExtendedErrorCode);
+
+    private static T Run<T>(Func<T> execute)
+    {
+        try
+        {
+            return execute();
+        }
+        catch (SqliteException exception) when (IsDuplicateKey(exception))
+        {
+            throw DuplicateKey(exception);
+        }
+    }
+
+    private static async Task<T> RunAsync<T>(Func<Task<T>> execute)
+    {
+        try
+        {
+            return await execute();
+        }
+        catch (SqliteException exception) when (IsDuplicateKey(exception))
+        {
+            throw DuplicateKey(exception);
+        }
+    }
 
     protected override void Dispose(bool disposing)
     {

@@ -27,7 +27,7 @@ public class AiServicesTests(AppFixture app)
     {
         var marker = Guid.NewGuid().ToString("N");
         byte[] png = [1, 2, 3, 4], heic = [5, 6, 7];
-        await ReplyAsync("```json\n{\"description\":\"Cast iron grate\",\"surfaceAreaSqFt\":9.75,\"complexity\":\"Complex\",\"estimatedMinutes\":100,"
+        await ReplyAsync("```json\n{\"description\":\"Cast iron grate\",\"surfaceAreaSqFt\":9.75,\"complexity\":\"Complex\",\"estimatedMinutes\":60,"
             + "\"requiresPreheat\":true,\"preheatMinutes\":45,\"confidence\":\"High\",\"needsFollowUp\":false,\"reasoning\":\"Ornate.\",\"tags\":[\"ornamental\"]}\n```");
         var request = new AiAnalyzeItemRequest
         {
@@ -61,11 +61,11 @@ public class AiServicesTests(AppFixture app)
         Assert.Contains("- Labor rate: $60/hr", prompt);
 
         // By hand: powder 9.75 / (30 × 0.65) = 0.5 lb per coat; material 0.5 × 2 coats × $10 = 10, consumables 0.50;
-        // minutes 100 / 2 pieces = 50, raised to the cast-iron floor of 90 → labour 90 min × $60/h = 90;
+        // 60 minutes per piece, raised to the cast-iron floor of 90 → labour 90 min × $60/h = 90;
         // preheat 45 min × $40/h = 30; (10.50 × 1.20) + 90 + 30 = 132.60; Complex 30 % = 39.78 → unit 172.38, × 2 = 344.76.
         Assert.True(result.Success, result.ErrorMessage);
         Assert.False(result.NeedsFollowUp);
-        Assert.Equal(("Cast iron grate", 9.75m, "Complex", 100, "High"), (result.Description, result.SurfaceAreaSqFt, result.Complexity, result.EstimatedMinutes, result.Confidence));
+        Assert.Equal(("Cast iron grate", 9.75m, "Complex", 60, "High"), (result.Description, result.SurfaceAreaSqFt, result.Complexity, result.EstimatedMinutes, result.Confidence));
         Assert.Equal(["ornamental"], result.Tags!);
         var b = result.Breakdown!;
         Assert.Equal((0.5m, 10m, 0.5m), (b.PowderLbsPerCoat, b.MaterialCost, b.ConsumablesCost));
@@ -108,12 +108,12 @@ public class AiServicesTests(AppFixture app)
         Assert.Equal(("user", "Answer to your question: Yes, anodized\n\nPlease now provide your final estimate as JSON."),
             (messages[1].GetProperty("role").GetString(), Assert.Single(messages[1].GetProperty("content").EnumerateArray()).GetProperty("text").GetString()));
 
-        // By hand: 1.95 / 19.5 = 0.1 lb × $10 = 1.00, consumables 0.05; 6 min / 3 pieces = 2 min (no floor) → $2.00;
-        // preheat flagged with 0 minutes costs nothing; 1.05 × 1.20 + 2 = 3.26; Simple 10 % → 3.586, below the $25 shop minimum.
+        // By hand: 1.95 / 19.5 = 0.1 lb × $10 = 1.00, consumables 0.05; 6 min per piece (no floor) → $6.00;
+        // preheat flagged with 0 minutes costs nothing; 1.05 × 1.20 + 6 = 7.26; Simple 10 % → 7.986, below the $25 shop minimum.
         Assert.True(second.Success, second.ErrorMessage);
         Assert.False(second.NeedsFollowUp);
         var b = second.Breakdown!;
-        Assert.Equal((2, false, 2m, 0m, 3.26m), (b.EstimatedMinutes, b.MinFloorApplied, b.LaborCost, b.PreheatCost, b.SubtotalBeforeComplexity));
+        Assert.Equal((6, false, 6m, 0m, 7.26m), (b.EstimatedMinutes, b.MinFloorApplied, b.LaborCost, b.PreheatCost, b.SubtotalBeforeComplexity));
         Assert.Equal((25m, 75m), (second.EstimatedUnitPrice, second.EstimatedTotal));
         Assert.Equal(["assistant", "user", "assistant"], second.ConversationHistory.Select(t => t.Role));
         Assert.Equal(("Answer: Yes, anodized", secondReply), (second.ConversationHistory[1].Content, second.ConversationHistory[2].Content));

@@ -60,30 +60,33 @@ public class CsvImportTests(AppFixture app)
     public async Task Customers_InsertWithTier_RowChecks_DuplicateEmail_ThenUpdateByEmail()
     {
         var gold = await AddAsync(new PricingTier { TierName = "Gold" });
+        await AddAsync(new Customer { Email = "dee@gone.example", IsDeleted = true });
         var first = await ImportAsync("""
-            Email,CustomerType,CompanyName,PricingTierCode,City
-            ann@cust.example,Commercial,Ann Co,gold,Springfield
+            Email,CustomerType,CompanyName,PricingTierCode,City,Country,Phone
+            ann@cust.example,Commercial,Ann Co,gold,Springfield,,555-0100
             ,Commercial,No Email Co,,
             bob@cust.example,,No Type Co,,
             bob@cust.example,Residential,Bob,Platinum,Shelbyville
             ANN@cust.example,Residential,Ann Again,,
+            dee@gone.example,Residential,Dee,,
             """, (s, f, c) => s.ImportCustomersAsync(f, c));
-        Assert.Equal((5, 2, 1), (first.TotalRows, first.SuccessCount, first.ErrorCount));
+        Assert.Equal((6, 2, 2), (first.TotalRows, first.SuccessCount, first.ErrorCount));
         Assert.Equal(["Row 2: Email is required.", "Row 3: CustomerType is required."], first.Errors);
         Assert.Contains(first.Warnings, w => w.StartsWith("Row 4: Pricing tier 'Platinum' not found."));
         Assert.Contains(first.Warnings, w => w.StartsWith("Row 5: Skipping duplicate email ANN@cust.example"));
+        Assert.Contains("Row 6: Skipping duplicate customer email dee@gone.example (already exists in database).", first.Warnings);
 
         var second = await ImportAsync("""
-            Email,CustomerType,City
-            Ann@Cust.Example,Residential,Capital City
+            Email,CustomerType,City,Phone
+            Ann@Cust.Example,Residential,Capital City,
             carl@cust.example,Commercial,Ogdenville
             """, (s, f, c) => s.ImportCustomersAsync(f, c));
         Assert.Equal((2, 1), (second.SuccessCount, second.WarningCount));
         Assert.Contains("Row 1: Updated existing customer Ann@Cust.Example.", second.Warnings);
         var customers = await RowsAsync<Customer>(c => c.Email!.EndsWith("@cust.example"));
         Assert.Equal(["ann@cust.example", "bob@cust.example", "carl@cust.example"], customers.Select(c => c.Email));
-        Assert.Equal(("Ann Co", "Capital City", false, (int?)gold.Id),
-            (customers[0].CompanyName, customers[0].City, customers[0].IsCommercial, customers[0].PricingTierId));
+        Assert.Equal(("Ann Co", "Capital City", false, (int?)gold.Id, "USA", "555-0100"),
+            (customers[0].CompanyName, customers[0].City, customers[0].IsCommercial, customers[0].PricingTierId, customers[0].Country, customers[0].Phone));
         Assert.Null(customers[1].PricingTierId);
     }
 
@@ -120,21 +123,22 @@ public class CsvImportTests(AppFixture app)
     {
         var vendor = await AddAsync(new Vendor { CompanyName = "Inv Supply" });
         var first = await ImportAsync("""
-            SKU,ItemName,CategoryName,VendorName
-            INV-A,Black,Powders,inv supply
-            INV-B,Booth Filter,Paint Booth,Nobody Inc
+            SKU,ItemName,CategoryName,VendorName,UnitOfMeasure
+            INV-A,Black,Powders,inv supply,
+            INV-B,Booth Filter,Paint Booth,Nobody Inc,
             ,No Sku,,
             INV-C,,,
             inv-a,Black dup,,
+            INV-D,Plain,,,
             """, (s, f, c) => s.ImportInventoryItemsAsync(f, c));
-        Assert.Equal((2, 2, 1), (first.SuccessCount, first.ErrorCount, first.SkippedCount));
+        Assert.Equal((3, 2, 1), (first.SuccessCount, first.ErrorCount, first.SkippedCount));
         Assert.Equal(["Row 3: SKU is required.", "Row 4: ItemName is required."], first.Errors);
         Assert.Contains(first.Warnings, w => w.StartsWith("Row 2: Vendor 'Nobody Inc' not found."));
         Assert.Contains("Row 5: Duplicate SKU 'inv-a' found in import file. Skipping.", first.Warnings);
         var items = await RowsAsync<InventoryItem>(i => i.SKU.StartsWith("INV-"));
         var categories = await RowsAsync<InventoryCategoryLookup>();
-        Assert.Equal([("POWDER", "Powder", (int?)vendor.Id, "units"), ("PAINT_BOOTH", "Paint Booth", null, "units")],
-            items.Select(i => (categories.Single(c => c.Id == i.InventoryCategoryId).CategoryCode, i.Category, i.PrimaryVendorId, i.UnitOfMeasure)));
+        Assert.Equal([("POWDER", "Powder", (int?)vendor.Id, "units"), ("PAINT_BOOTH", "Paint Booth", null, "units"), (null, "General", null, "units")],
+            items.Select(i => (categories.SingleOrDefault(c => c.Id == i.InventoryCategoryId)?.CategoryCode, i.Category, i.PrimaryVendorId, i.UnitOfMeasure)));
 
         await using (var db = app.RawContext())
         {
@@ -144,11 +148,11 @@ public class CsvImportTests(AppFixture app)
         }
         var second = await ImportAsync("""
             SKU,ItemName,QuantityInStock
-            INV-A,Black restored,5
+             INV-A ,Black restored,5
             INV-B,Booth again,1
             """, (s, f, c) => s.ImportInventoryItemsAsync(f, c));
         Assert.Equal((1, 1), (second.SuccessCount, second.SkippedCount));
-        Assert.Contains("Row 1: SKU 'INV-A' was previously deleted — item restored and updated.", second.Warnings);
+        Assert.Contains("Row 1: SKU ' INV-A ' was previously deleted — item restored and updated.", second.Warnings);
         Assert.Contains("Row 2: Inventory item with SKU 'INV-B' already exists. Skipping.", second.Warnings);
         var restored = (await RowsAsync<InventoryItem>(i => i.Id == items[0].Id)).Single();
         Assert.Equal((false, "Black restored", 5m), (restored.IsDeleted, restored.Name, restored.QuantityOnHand));
@@ -276,7 +280,7 @@ public class CsvImportTests(AppFixture app)
             """, (s, f, c) => s.ImportEquipmentAsync(f, c));
         Assert.Equal((1, 1), (second.SuccessCount, second.WarningCount));
         var equipment = await RowsAsync<Equipment>(e => e.EquipmentName.EndsWith(" Eq1") || e.EquipmentName.EndsWith(" Eq2"));
-        Assert.Equal([("Convection Oven", EquipmentStatus.OutOfService, "EQ-1"), ("Booth", EquipmentStatus.Operational, "")],
+        Assert.Equal([("Convection Oven", EquipmentStatus.OutOfService, "EQ-1"), ("Booth", EquipmentStatus.Operational, null)],
             equipment.Select(e => (e.EquipmentType, e.Status, e.EquipmentNumber)));
     }
 
@@ -323,7 +327,7 @@ public class CsvImportTests(AppFixture app)
         Assert.Equal(1, second.SuccessCount);
         Assert.Equal(["Row 1: Updated existing vendor 'vend a'."], second.Warnings);
         var vendors = await RowsAsync<Vendor>(v => v.CompanyName.StartsWith("Vend "));
-        Assert.Equal([("Vend A", "Pat", "new@vend.example", (decimal?)500m, true), ("Vend B", "Sam", "", null, false), ("Vend B", "Sam Again", "", null, false)],
+        Assert.Equal([("Vend A", "Pat", "new@vend.example", (decimal?)500m, true), ("Vend B", "Sam", null, null, false), ("Vend B", "Sam Again", null, null, false)],
             vendors.Select(v => (v.CompanyName, v.ContactName, v.Email, v.CreditLimit, v.IsPreferred)));
     }
 

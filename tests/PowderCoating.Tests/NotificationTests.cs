@@ -224,13 +224,14 @@ public class NotificationTests(AppFixture app) : IAsyncLifetime
             await using var scope = app.RequestScope(shop.User);
             var notify = Notifier(scope);
             await notify.NotifyQuoteSentAsync(shop.Quote);
+            await notify.NotifyJobStatusChangedAsync(shop.Job, "READY_FOR_PICKUP", "Ready");
             await notify.NotifyJobCompletedAsync(shop.Job);
             await notify.NotifyPaymentReminderAsync(shop.Invoice, 3);
         }
 
         Assert.Empty(await MailsToAsync(optedOut.Customer.Email));
         var logs = await LogsAsync(optedOut);
-        Assert.Equal([NotificationType.QuoteSent, NotificationType.JobCompleted, NotificationType.PaymentReminder], logs.Select(l => l.NotificationType));
+        Assert.Equal([NotificationType.QuoteSent, NotificationType.JobReadyForPickup, NotificationType.JobCompleted, NotificationType.PaymentReminder], logs.Select(l => l.NotificationType));
         Assert.All(logs, l => Assert.Equal((NotificationStatus.Skipped, optedOut.Customer.Email), (l.Status, l.Recipient)));
         Assert.Empty(await LogsAsync(noEmail));
     }

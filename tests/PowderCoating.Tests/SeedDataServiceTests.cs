@@ -63,6 +63,10 @@ public class SeedDataServiceTests(AppFixture app)
             .CountAsync(b => b.CompanyId == company.Id && b.LineItems.Any()));
         Assert.Equal(10, await db.Set<BillPayment>().IgnoreQueryFilters().CountAsync(p => p.CompanyId == company.Id));
         Assert.Equal(0, await db.Users.CountAsync(u => u.CompanyId == company.Id));
+        // A tiered customer's unit prices stay undiscounted ($8.50 a sq ft plus $4.50 steps); the tier comes off the subtotal once.
+        var tieredItems = await db.Quotes.IgnoreQueryFilters().Where(q => q.CompanyId == company.Id && q.DiscountPercent > 0).SelectMany(q => q.QuoteItems).ToListAsync();
+        Assert.NotEmpty(tieredItems);
+        Assert.All(tieredItems, i => Assert.Equal(0m, (i.UnitPrice - Math.Round(i.SurfaceAreaSqFt / i.Quantity * 8.50m, 2)) % 4.5m));
 
         await using var scope = app.RequestScope(SuperAdminEmail);
         var again = await scope.ServiceProvider.GetRequiredService<ISeedDataService>().SeedCompanyDataAsync(company.Id);
@@ -93,14 +97,13 @@ public class SeedDataServiceTests(AppFixture app)
             Equipment = true, Catalog = true, PricingTiers = true, OperatingCosts = true,
         });
 
-        // 10 equipment + 7 categories with their 50 items and the own wheel + 4 tiers + 1 cost row;
-        // the seeded "Shop Merchandise" category is not among the names the removal matches.
+        // 10 equipment + 8 categories with their 60 items and the own wheel + 4 tiers + 1 cost row.
         Assert.True(result.Success, result.Message);
-        Assert.Equal(73, result.ItemsSeeded);
+        Assert.Equal(84, result.ItemsSeeded);
         Assert.Equal(["Own Oven"], await db.Equipment.IgnoreQueryFilters()
             .Where(e => e.CompanyId == company.Id).Select(e => e.EquipmentName).ToListAsync());
-        Assert.Equal(["Shop Merchandise"], await db.CatalogCategories.IgnoreQueryFilters()
-            .Where(c => c.CompanyId == company.Id).Select(c => c.Name).ToListAsync());
+        Assert.Equal(0, await db.CatalogCategories.IgnoreQueryFilters().CountAsync(c => c.CompanyId == company.Id));
+        Assert.Equal(0, await db.CatalogItems.IgnoreQueryFilters().CountAsync(i => i.CompanyId == company.Id));
         Assert.Equal(0, await db.PricingTiers.IgnoreQueryFilters().CountAsync(t => t.CompanyId == company.Id));
         Assert.Equal(0, await db.CompanyOperatingCosts.IgnoreQueryFilters().CountAsync(c => c.CompanyId == company.Id));
         Assert.Equal(new[] { 26, 1, 50, 27, 14, 24 }, await DemoCountsAsync(db, company.Id));

@@ -5,7 +5,7 @@ using PowderCoating.Application.Interfaces;
 
 namespace PowderCoating.Tests;
 
-/// <summary>One email (SendGrid), one SMS (J25, Twilio) and one AI help reply (J52, Anthropic) through the stand-ins.</summary>
+/// <summary>One email (SendGrid) and one SMS (J25, Twilio) through the stand-ins; the AI help reply (J52) is tested in AiServicesTests.</summary>
 [Collection(AppCollection.Name)]
 public class StandInTests(AppFixture app)
 {
@@ -68,36 +68,5 @@ public class StandInTests(AppFixture app)
         }
 
         Assert.Empty(await SentAsync("twilio", b => b.GetProperty("Body").GetString() == text));
-    }
-
-    [Fact]
-    public async Task AiHelp_ReturnsModelReply_SendsSystemPromptHistoryAndQuestion()
-    {
-        var reply = $"Open Jobs, then New Job. {Guid.NewGuid():N}";
-        var system = $"You help shop users. {Guid.NewGuid():N}";
-        await app.StandIn.PostAsync("/standin/anthropic/reply", new StringContent(reply));
-        try
-        {
-            await using var scope = app.RequestScope();
-            var help = scope.ServiceProvider.GetRequiredService<IAiHelpService>();
-            List<AiHelpMessage> history =
-            [
-                new() { Role = "user", Content = "Hello" },
-                new() { Role = "assistant", Content = "Hi, how can I help?" },
-            ];
-
-            Assert.Equal(reply, await help.SendMessageAsync(history, "How do I add a job?", system));
-
-            var body = Assert.Single(await SentAsync("anthropic", b => b.GetProperty("system").GetString() == system)).GetProperty("body");
-            Assert.Equal("claude-sonnet-4-6", body.GetProperty("model").GetString());
-            Assert.Equal(
-                ["user:Hello", "assistant:Hi, how can I help?", "user:How do I add a job?"],
-                body.GetProperty("messages").EnumerateArray().Select(m =>
-                    m.GetProperty("role").GetString() + ":" + m.GetProperty("content")[0].GetProperty("text").GetString()));
-        }
-        finally
-        {
-            await app.StandIn.PostAsync("/standin/anthropic/reply", new StringContent(""));
-        }
     }
 }

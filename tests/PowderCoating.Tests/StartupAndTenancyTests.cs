@@ -69,7 +69,7 @@ public class StartupAndTenancyTests(AppFixture app)
     }
 
     [Fact]
-    public async Task Audit_CreateThenEdit_WritesCreatedThenUpdatedWithChangedValuesOnly()
+    public async Task Audit_CreateThenEdit_WritesCreatedThenUpdatedWithChangedValuesOnly_NothingForAFailedSave()
     {
         int customerId;
         await using (var scope = app.RequestScope())
@@ -80,6 +80,13 @@ public class StartupAndTenancyTests(AppFixture app)
             await db.SaveChangesAsync();
             customerId = customer.Id;
             customer.City = "Shelbyville";
+            await db.SaveChangesAsync();
+
+            // A save refused by the unique e-mail index leaves nothing for the next save to write.
+            db.Customers.AddRange(new Customer { CompanyName = "Never Saved Co", Email = "twice@audit.example" }, new Customer { CompanyName = "Never Saved Co", Email = "twice@audit.example" });
+            await Assert.ThrowsAsync<DbUpdateException>(() => db.SaveChangesAsync());
+            db.ChangeTracker.Clear();
+            db.CatalogCategories.Add(new CatalogCategory { Name = "Not Audited" });
             await db.SaveChangesAsync();
         }
 
@@ -93,6 +100,7 @@ public class StartupAndTenancyTests(AppFixture app)
         Assert.Contains("Shelbyville", logs[1].NewValues);
         Assert.Contains("Springfield", logs[1].OldValues);
         Assert.DoesNotContain("Audited Co", logs[1].NewValues);
+        Assert.False(await check.AuditLogs.AnyAsync(l => l.NewValues!.Contains("Never Saved Co")));
     }
 
     [Fact]

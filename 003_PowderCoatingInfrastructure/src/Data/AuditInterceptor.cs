@@ -95,10 +95,12 @@ public class AuditInterceptor : SaveChangesInterceptor
     {
         if (context is null) return;
         var entries = BuildEntries(context);
-        // AddOrUpdate replaces, not appends, so each save records only its own changes; a save
-        // with nothing to audit leaves any earlier list in place.
+        // Each save replaces the list, so it records only its own changes; a save with nothing
+        // to audit drops any list a failed save left behind.
         if (entries.Count > 0)
             _pending.AddOrUpdate(context, entries);
+        else
+            _pending.Remove(context);
     }
 
     private void FlushSync(DbContext? context)
@@ -106,7 +108,7 @@ public class AuditInterceptor : SaveChangesInterceptor
         if (context is null) return;
         // Entries are collected before the save and written only after it succeeds, so a failed
         // SaveChanges leaves no audit rows behind. If the save throws, the pending list stays in
-        // the table until the context is collected or replaced by the next Collect.
+        // the table until the context is collected or the next Collect replaces or drops it.
         if (!_pending.TryGetValue(context, out var entries)) return;
 
         // Removed before inserting so a later SaveChanges on the same context cannot flush these

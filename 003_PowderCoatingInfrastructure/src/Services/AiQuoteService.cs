@@ -392,10 +392,8 @@ Respond with the JSON object only.";
 
             // Apply material handling floor minimum (e.g. cast iron = 90 min even for flat pieces)
             var materialFloor = GetMaterialMinimumMinutes(request.MaterialType);
-            // EstimatedMinutes is divided by Quantity even though the prompt asks the model for
-            // minutes per single item; with quantity 4 and an answer of 60, each piece is priced
-            // at 15 min. Math.Max keeps a zero or negative quantity from dividing by zero.
-            var minutesPerPieceRaw = (decimal)aiResult.EstimatedMinutes / Math.Max(1, request.Quantity);
+            // The prompt asks the model for minutes per single item, so they are used as they are.
+            var minutesPerPieceRaw = (decimal)aiResult.EstimatedMinutes;
             // The floor replaces the per-piece minutes only when it is higher. A material without
             // a floor, which returns 0, always keeps the model's figure.
             var minFloorApplied = materialFloor > 0 && minutesPerPieceRaw < materialFloor;

@@ -362,6 +362,7 @@ public class CsvImportService : ICsvImportService
                 HeaderValidated = null,
                 MissingFieldFound = null
             });
+            csv.Context.TypeConverterOptionsCache.GetOptions<string>().NullValues.Add(string.Empty);
 
             // ToList reads the whole file before any database work. A malformed row anywhere fails
             // the import before a single row is saved.
@@ -438,8 +439,7 @@ public class CsvImportService : ICsvImportService
                     existingCustomer.City = record.City?.Trim() ?? existingCustomer.City;
                     existingCustomer.State = record.State?.Trim() ?? existingCustomer.State;
                     existingCustomer.ZipCode = record.ZipCode?.Trim() ?? existingCustomer.ZipCode;
-                    // Only null keeps the stored value. An empty cell read as "" overwrites it
-                    // with an empty string.
+                    // An empty cell is read as null, so it keeps the stored value.
                     existingCustomer.Country = record.Country?.Trim() ?? existingCustomer.Country;
                     existingCustomer.CreditLimit = record.CreditLimit ?? existingCustomer.CreditLimit;
                     existingCustomer.PaymentTerms = record.PaymentTerms?.Trim() ?? existingCustomer.PaymentTerms;
@@ -576,6 +576,7 @@ public class CsvImportService : ICsvImportService
                 HeaderValidated = null,
                 MissingFieldFound = null
             });
+            csv.Context.TypeConverterOptionsCache.GetOptions<string>().NullValues.Add(string.Empty);
 
             var records = csv.GetRecords<CatalogItemImportDto>().ToList();
             result.TotalRows = records.Count;
@@ -754,6 +755,7 @@ public class CsvImportService : ICsvImportService
                 HeaderValidated = null,
                 MissingFieldFound = null
             });
+            csv.Context.TypeConverterOptionsCache.GetOptions<string>().NullValues.Add(string.Empty);
 
             var records = csv.GetRecords<InventoryItemImportDto>().ToList();
             result.TotalRows = records.Count;
@@ -922,10 +924,7 @@ public class CsvImportService : ICsvImportService
                         }
                     }
 
-                    // This lookup upper-cases the SKU without trimming it, while the keys were
-                    // trimmed. A SKU with surrounding spaces misses the deleted item and goes on
-                    // to insert.
-                    if (itemDictDeleted.TryGetValue(record.SKU.ToUpper(), out var softDeletedItem))
+                    if (itemDictDeleted.TryGetValue(record.SKU.Trim().ToUpper(), out var softDeletedItem))
                     {
                         // Restore the soft-deleted record — reuse the existing Id to avoid unique constraint violation
                         softDeletedItem.IsDeleted = false;
@@ -1076,6 +1075,7 @@ public class CsvImportService : ICsvImportService
                 HeaderValidated = null,
                 MissingFieldFound = null
             });
+            csv.Context.TypeConverterOptionsCache.GetOptions<string>().NullValues.Add(string.Empty);
 
             var records = csv.GetRecords<QuoteImportDto>().ToList();
             result.TotalRows = records.Count;
@@ -1306,6 +1306,7 @@ public class CsvImportService : ICsvImportService
                 HeaderValidated = null,
                 MissingFieldFound = null
             });
+            csv.Context.TypeConverterOptionsCache.GetOptions<string>().NullValues.Add(string.Empty);
 
             var records = csv.GetRecords<JobImportDto>().ToList();
             result.TotalRows = records.Count;
@@ -1551,6 +1552,7 @@ public class CsvImportService : ICsvImportService
                 HeaderValidated = null,
                 MissingFieldFound = null
             });
+            csv.Context.TypeConverterOptionsCache.GetOptions<string>().NullValues.Add(string.Empty);
 
             var records = csv.GetRecords<AppointmentImportDto>().ToList();
             result.TotalRows = records.Count;
@@ -1795,6 +1797,7 @@ public class CsvImportService : ICsvImportService
                 HeaderValidated = null,
                 MissingFieldFound = null
             });
+            csv.Context.TypeConverterOptionsCache.GetOptions<string>().NullValues.Add(string.Empty);
 
             var records = csv.GetRecords<EquipmentImportDto>().ToList();
             result.TotalRows = records.Count;
@@ -1965,6 +1968,7 @@ public class CsvImportService : ICsvImportService
                 HeaderValidated = null,
                 MissingFieldFound = null
             });
+            csv.Context.TypeConverterOptionsCache.GetOptions<string>().NullValues.Add(string.Empty);
 
             var records = csv.GetRecords<MaintenanceImportDto>().ToList();
             result.TotalRows = records.Count;
@@ -2161,6 +2165,7 @@ public class CsvImportService : ICsvImportService
                 HeaderValidated = null,
                 MissingFieldFound = null
             });
+            csv.Context.TypeConverterOptionsCache.GetOptions<string>().NullValues.Add(string.Empty);
 
             var records = csv.GetRecords<VendorImportDto>().ToList();
             result.TotalRows = records.Count;
@@ -2210,7 +2215,7 @@ public class CsvImportService : ICsvImportService
                         existing.TaxId = record.TaxId ?? existing.TaxId;
                         existing.PaymentTerms = record.PaymentTerms ?? existing.PaymentTerms;
                         // Nullable columns change the stored value only when present. Text fields
-                        // use ??, so an empty cell that CsvHelper reads as "" still overwrites.
+                        // use ??, and an empty cell is read as null, so it keeps the stored value.
                         if (record.CreditLimit.HasValue) existing.CreditLimit = record.CreditLimit;
                         if (record.IsPreferred.HasValue) existing.IsPreferred = record.IsPreferred.Value;
                         if (record.IsActive.HasValue) existing.IsActive = record.IsActive.Value;
@@ -2301,8 +2306,8 @@ public class CsvImportService : ICsvImportService
         });
         csv.NextRecord();
 
-        // An empty Notes string is written as an empty cell. On import that cell can overwrite an
-        // existing worker's notes.
+        // An empty Notes string is written as an empty cell. On import that cell is read as null
+        // and keeps an existing worker's notes.
         csv.WriteRecord(new ShopWorkerImportDto
         {
             Name = "Jane Smith",
@@ -2331,6 +2336,7 @@ public class CsvImportService : ICsvImportService
                 HeaderValidated = null,
                 MissingFieldFound = null
             });
+            csv.Context.TypeConverterOptionsCache.GetOptions<string>().NullValues.Add(string.Empty);
 
             var records = csv.GetRecords<ShopWorkerImportDto>().ToList();
             result.TotalRows = records.Count;
@@ -2493,6 +2499,7 @@ public class CsvImportService : ICsvImportService
                 HeaderValidated = null,
                 MissingFieldFound = null
             });
+            csv.Context.TypeConverterOptionsCache.GetOptions<string>().NullValues.Add(string.Empty);
 
             var records = csv.GetRecords<PrepServiceImportDto>().ToList();
             result.TotalRows = records.Count;
@@ -2531,7 +2538,7 @@ public class CsvImportService : ICsvImportService
                         // Update existing prep service
                         existingService.Description = record.Description ?? existingService.Description;
                         // DisplayOrder and IsActive change only when supplied. Description keeps
-                        // the stored value only when the cell is null.
+                        // the stored value when the cell is empty, which is read as null.
                         if (record.DisplayOrder.HasValue) existingService.DisplayOrder = record.DisplayOrder.Value;
                         if (record.IsActive.HasValue) existingService.IsActive = record.IsActive.Value;
                         existingService.UpdatedAt = now;
@@ -2684,6 +2691,7 @@ public class CsvImportService : ICsvImportService
                 HeaderValidated = null,
                 MissingFieldFound = null
             });
+            csv.Context.TypeConverterOptionsCache.GetOptions<string>().NullValues.Add(string.Empty);
 
             var records = csv.GetRecords<ExpenseImportDto>().ToList();
             result.TotalRows = records.Count;
@@ -2952,6 +2960,7 @@ public class CsvImportService : ICsvImportService
                 HeaderValidated = null,
                 MissingFieldFound = null
             });
+            csv.Context.TypeConverterOptionsCache.GetOptions<string>().NullValues.Add(string.Empty);
 
             var records = csv.GetRecords<ChartOfAccountsImportDto>().ToList();
             result.TotalRows = records.Count;

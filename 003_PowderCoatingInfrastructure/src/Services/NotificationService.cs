@@ -246,9 +246,7 @@ public class NotificationService : INotificationService
             }
             else if (!string.IsNullOrWhiteSpace(customer.Email))
             {
-                // The skipped entry is always recorded as JobStatusChanged, even when the status
-                // was ready-for-pickup.
-                await WriteLog(SkippedLog(NotificationChannel.Email, NotificationType.JobStatusChanged, customerName, customer.Email, job.CompanyId,
+                await WriteLog(SkippedLog(NotificationChannel.Email, notifType, customerName, customer.Email, job.CompanyId,
                     customerId: customer.Id, jobId: job.Id));
             }
         }

@@ -230,15 +230,10 @@ public partial class SeedDataService : ISeedDataService
                 // Quantity cycles from 1 to 3 within a quote, because j never reaches 3 when there
                 // are at most three items.
                 int qty = 1 + (j % 4);
-                // The tier discount is applied here to the unit price, e.g. 10% gives 1 + (10/100
-                // × −1) = 0.90. The same percentage is taken off the subtotal again below, so a
-                // tiered customer's quote is discounted twice. A customer with no tier gets a
-                // multiplier of exactly 1.
-                var tierMultiplier = decimal.One + ((customer.PricingTier?.DiscountPercent ?? decimal.Zero) / 100m * decimal.MinusOne);
-                // This is the unit price at $8.50 per square foot after the tier multiplier, plus
-                // a surcharge of 0 to 18 that varies with the quote; e.g. 12 sq ft with no tier at
-                // i = 3 gives 102.00 + 13.50 = 115.50.
-                var unitPrice = Math.Round(unitSf * 8.50m * tierMultiplier + (i % 5) * 4.5m, 2);
+                // This is the undiscounted unit price at $8.50 per square foot, plus a surcharge of
+                // 0 to 18 that varies with the quote; e.g. 12 sq ft at i = 3 gives 102.00 + 13.50 =
+                // 115.50. The customer's tier discount is taken off the subtotal once, below.
+                var unitPrice = Math.Round(unitSf * 8.50m + (i % 5) * 4.5m, 2);
 
                 items.Add(new QuoteItem
                 {

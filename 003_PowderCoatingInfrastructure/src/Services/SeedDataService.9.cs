@@ -45,6 +45,7 @@ public partial class SeedDataService : ISeedDataService
     [
         "Automotive Wheels", "Engine Components", "Outdoor Furniture",
         "Railings & Handrails", "Gates & Fencing", "Fitness Equipment", "Office & Commercial",
+        "Shop Merchandise",
     ];
 
     /// <summary>
