@@ -109,22 +109,17 @@ public class SeedDataServiceTests(AppFixture app)
         Assert.Equal(new[] { 26, 1, 50, 27, 14, 24 }, await DemoCountsAsync(db, company.Id));
         Assert.Equal(10, await db.InventoryItems.IgnoreQueryFilters().CountAsync(i => i.CompanyId == company.Id));
 
-        // The removal does not cover invoices: on SQL Server their Restrict keys to customers,
-        // jobs and job items would stop the customers group, so they are cleared first.
-        await db.Payments.IgnoreQueryFilters().Where(p => p.CompanyId == company.Id).ExecuteDeleteAsync();
-        await db.InvoiceItems.IgnoreQueryFilters().Where(i => i.CompanyId == company.Id).ExecuteDeleteAsync();
-        await db.Invoices.IgnoreQueryFilters().Where(i => i.CompanyId == company.Id).ExecuteDeleteAsync();
         var second = await seeder.RemoveSeedDataAsync(company.Id, new RemoveSeedDataOptions { Customers = true, InventoryItems = true });
 
-        // 50 jobs + 75 quotes + 25 customers + 10 inventory items.
+        // 27 invoices + 50 jobs + 75 quotes + 25 customers + 10 inventory items.
         Assert.True(second.Success, second.Message);
-        Assert.Equal(160, second.ItemsSeeded);
+        Assert.Equal(187, second.ItemsSeeded);
         Assert.Equal(["Own Customer"], await db.Customers.IgnoreQueryFilters()
             .Where(c => c.CompanyId == company.Id).Select(c => c.CompanyName).ToListAsync());
         Assert.Equal(new[] { 1, 1, 0, 0, 14, 24 }, await DemoCountsAsync(db, company.Id));
         Assert.Equal(0, await db.Quotes.IgnoreQueryFilters().CountAsync(q => q.CompanyId == company.Id));
         Assert.Equal(0, await db.InventoryItems.IgnoreQueryFilters().CountAsync(i => i.CompanyId == company.Id));
-        Assert.Empty(await DanglingReferencesAsync(db, company.Id, "Customers", "Jobs", "JobItems", "Quotes", "InventoryItems"));
+        Assert.Empty(await DanglingReferencesAsync(db, company.Id, "Customers", "Jobs", "JobItems", "Quotes", "InventoryItems", "Invoices"));
     }
 
     [Fact]

@@ -52,6 +52,31 @@ public partial class SeedDataService : ISeedDataService
 
                 if (seededCustomerIds.Any())
                 {
+                    // Invoices of those customers, with their items and payments, go first: their
+                    // keys to customers, jobs and job items are Restrict.
+                    var seededInvoiceIds = await _context.Invoices
+                        .IgnoreQueryFilters()
+                        .Where(i => i.CompanyId == companyId && seededCustomerIds.Contains(i.CustomerId))
+                        .Select(i => i.Id)
+                        .ToListAsync();
+
+                    if (seededInvoiceIds.Any())
+                    {
+                        var invoiceItems = await _context.InvoiceItems.IgnoreQueryFilters()
+                            .Where(ii => seededInvoiceIds.Contains(ii.InvoiceId)).ToListAsync();
+                        if (invoiceItems.Any()) _context.InvoiceItems.RemoveRange(invoiceItems);
+
+                        var payments = await _context.Payments.IgnoreQueryFilters()
+                            .Where(p => seededInvoiceIds.Contains(p.InvoiceId)).ToListAsync();
+                        if (payments.Any()) _context.Payments.RemoveRange(payments);
+
+                        var seededInvoices = await _context.Invoices.IgnoreQueryFilters()
+                            .Where(i => seededInvoiceIds.Contains(i.Id)).ToListAsync();
+                        _context.Invoices.RemoveRange(seededInvoices);
+                        totalRemoved += seededInvoices.Count;
+                        details.Add($"✓ Removed {seededInvoices.Count} seeded invoice(s)");
+                    }
+
                     // Jobs owned by those customers, plus all their children.
                     var seededJobIds = await _context.Jobs
                         .IgnoreQueryFilters()
@@ -87,7 +112,7 @@ public partial class SeedDataService : ISeedDataService
                         var seededJobs = await _context.Jobs.IgnoreQueryFilters()
                             .Where(j => seededJobIds.Contains(j.Id)).ToListAsync();
                         _context.Jobs.RemoveRange(seededJobs);
-                        // Only jobs, quotes, customers and the other top-level records add to the
+                        // Only invoices, jobs, quotes, customers and the other top-level records add to the
                         // total; child rows such as photos, notes, quote items, transactions and
                         // maintenance records are removed but never counted.
                         totalRemoved += seededJobs.Count;
