@@ -62,6 +62,9 @@ public sealed class AppFixture : WebApplicationFactory<Program>
             ["SendGrid:FromEmail"] = "noreply@shop.example",
             ["SendGrid:FromName"] = "Powder Coating",
             ["SendGrid:Host"] = StandInUrl,
+            ["SeedData:SuperAdminPassword"] = "Fixture-Super-1",
+            ["SeedData:CompanyAdminPassword"] = "Fixture-Admin-1",
+            ["SeedData:ManagerPassword"] = "Fixture-Manager-1",
         };
         foreach (var (key, value) in settings)
             builder.UseSetting(key, value);

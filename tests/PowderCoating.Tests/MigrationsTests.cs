@@ -1,6 +1,8 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Migrations;
+using PowderCoating.Core.Entities;
 using PowderCoating.Infrastructure.Data;
 
 namespace PowderCoating.Tests;
@@ -32,5 +34,12 @@ public class MigrationsTests
         Assert.Contains("CREATE TABLE [ReworkRecords]", script);
         Assert.Contains("CREATE TABLE [Deposits]", script);
         Assert.Contains("[ReceiptNumber] nvarchar(max) NOT NULL", script);
+        Assert.Contains("CREATE TABLE [ReleaseNotes]", script);
+        Assert.Contains("INSERT INTO [DashboardTips]", script);
+
+        // The model seeds the pricing tiers with the CreatedAt the last migration wrote, the same
+        // on every build, so a new migration has no update to make to them.
+        var tierDates = context.GetService<IDesignTimeModel>().Model.FindEntityType(typeof(PricingTier))!.GetSeedData().Select(row => (DateTime)row["CreatedAt"]!);
+        Assert.All(tierDates, date => Assert.Contains($"'{date:yyyy-MM-ddTHH:mm:ss.fffffff}", script));
     }
 }

@@ -12,20 +12,23 @@ public class SeedDataServiceTests(AppFixture app)
     private const string SuperAdminEmail = "amorgan@shop.example";
 
     [Fact]
-    public async Task SystemData_SeededTwiceOverStartup_SecondRunAddsNothing()
+    public async Task SystemData_SeededTwiceOverStartup_RefusedSuperAdminIsReported_SecondRunAddsNothing()
     {
         await using var db = app.RawContext();
         await using var scope = app.RequestScope(SuperAdminEmail);
         var seeder = scope.ServiceProvider.GetRequiredService<ISeedDataService>();
 
+        // Identity refuses the built-in super admin password: the run reports it and the later
+        // steps still run.
         var first = await seeder.SeedSystemDataAsync();
-        Assert.True(first.Success, first.Message);
+        Assert.False(first.Success);
+        Assert.StartsWith("✗ SuperAdmin user:", Assert.Single(first.Warnings));
         var counts = await SystemCountsAsync(db);
         Assert.True(counts[3] > 0);
         Assert.Equal(1, await db.ReleaseNotes.CountAsync(r => r.Version == "2.1.0"));
 
         var second = await seeder.SeedSystemDataAsync();
-        Assert.True(second.Success, second.Message);
+        Assert.False(second.Success);
         Assert.Equal(0, second.ItemsSeeded);
         Assert.Empty(second.Details);
         Assert.Equal(counts, await SystemCountsAsync(db));
@@ -49,6 +52,14 @@ public class SeedDataServiceTests(AppFixture app)
         var again = await seeder.SeedCompanyLookupsAsync(company.Id);
         Assert.True(again.Success);
         Assert.Equal(0, again.ItemsSeeded);
+        Assert.Equal(expected, await LookupCountsAsync(db, company.Id));
+
+        // A partial set of job statuses gets back only the code it lacks.
+        db.JobStatusLookups.Remove(await db.JobStatusLookups.IgnoreQueryFilters().SingleAsync(s => s.CompanyId == company.Id && s.StatusCode == "ON_HOLD"));
+        await db.SaveChangesAsync();
+        var refill = await seeder.SeedCompanyLookupsAsync(company.Id);
+        Assert.True(refill.Success, refill.Message);
+        Assert.Equal(1, refill.ItemsSeeded);
         Assert.Equal(expected, await LookupCountsAsync(db, company.Id));
     }
 

@@ -26,8 +26,10 @@ public class StartupAndTenancyTests(AppFixture app)
         Assert.True(releaseNotes > 0);
 
         await using var scope = app.Services.CreateAsyncScope();
-        await SeedData.InitializeAsync(scope.ServiceProvider,
-            scope.ServiceProvider.GetRequiredService<UserManager<ApplicationUser>>(),
+        var userManager = scope.ServiceProvider.GetRequiredService<UserManager<ApplicationUser>>();
+        // The admin's password is the one the settings give, not one written in the code.
+        Assert.True(await userManager.CheckPasswordAsync((await userManager.FindByEmailAsync(AppFixture.DemoUserEmail))!, "Fixture-Admin-1"));
+        await SeedData.InitializeAsync(scope.ServiceProvider, userManager,
             scope.ServiceProvider.GetRequiredService<RoleManager<IdentityRole>>());
 
         Assert.Equal(1, await db.Companies.IgnoreQueryFilters().CountAsync(c => c.CompanyCode == "DEMO"));
@@ -93,7 +95,7 @@ public class StartupAndTenancyTests(AppFixture app)
         await using var check = app.RawContext();
         var logs = await check.AuditLogs
             .Where(l => l.EntityType == "Customer"
-                && (l.EntityId == customerId.ToString() || l.NewValues!.Contains("Audited Co")))
+                && l.EntityId == customerId.ToString())
             .OrderBy(l => l.Id).ToListAsync();
         Assert.Equal(["Created", "Updated"], logs.Select(l => l.Action));
         Assert.Equal(AppFixture.DemoUserEmail, logs[1].UserName);

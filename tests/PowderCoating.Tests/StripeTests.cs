@@ -227,10 +227,10 @@ public class StripeTests(AppFixture app)
         await using var scope = app.RequestScope(await TestData.AddUserAsync(app, company));
         var connect = scope.ServiceProvider.GetRequiredService<IStripeConnectService>();
 
-        Assert.Equal($"https://connect.stripe.com/oauth/authorize?response_type=code&client_id=ca_fixture&scope=read_write&redirect_uri=https%3A%2F%2Fapp.example%2Fconnect%3Fa%3D1&state={company.Id}",
-            connect.GetOAuthUrl(company.Id, "https://app.example/connect?a=1"));
+        var url = connect.GetOAuthUrl(company.Id, "https://app.example/connect?a=1");
+        Assert.StartsWith("https://connect.stripe.com/oauth/authorize?response_type=code&client_id=ca_fixture&scope=read_write&redirect_uri=https%3A%2F%2Fapp.example%2Fconnect%3Fa%3D1&state=", url);
 
-        Assert.Equal((true, (string?)null), await connect.HandleOAuthCallbackAsync("ac_" + company.CompanyCode, company.Id));
+        Assert.Equal((true, (string?)null), await connect.HandleOAuthCallbackAsync("ac_" + company.CompanyCode, url.Split("&state=")[1], company.Id));
         var connected = await LoadAsync(company.Id);
         Assert.Equal(StripeConnectStatus.Active, connected.StripeConnectStatus);
         Assert.StartsWith("acct_", connected.StripeAccountId);
@@ -249,8 +249,10 @@ public class StripeTests(AppFixture app)
         await using var scope = app.RequestScope(null);
         var connect = scope.ServiceProvider.GetRequiredService<IStripeConnectService>();
 
-        Assert.Equal((false, "Company not found."), await connect.HandleOAuthCallbackAsync("ac_" + company.CompanyCode, -1));
-        var reused = await connect.HandleOAuthCallbackAsync("ac_" + company.CompanyCode, company.Id);
+        // A state this session was not issued, such as the bare company id, is refused before the code is used.
+        Assert.Equal((false, "Invalid OAuth state."), await connect.HandleOAuthCallbackAsync("ac_" + company.CompanyCode, company.Id.ToString(), company.Id));
+        Assert.Equal((false, "Company not found."), await connect.HandleOAuthCallbackAsync("ac_" + company.CompanyCode, IssueState(connect, -1), -1));
+        var reused = await connect.HandleOAuthCallbackAsync("ac_" + company.CompanyCode, IssueState(connect, company.Id), company.Id);
         Assert.False(reused.Success);
         Assert.Contains("Authorization code does not exist", reused.Error);
         Assert.Equal(StripeConnectStatus.NotConnected, (await LoadAsync(company.Id)).StripeConnectStatus);
@@ -263,7 +265,7 @@ public class StripeTests(AppFixture app)
         var company = await TestData.AddCompanyAsync(app, "PAY");
         await using var scope = app.RequestScope(null);
         var connect = scope.ServiceProvider.GetRequiredService<IStripeConnectService>();
-        await connect.HandleOAuthCallbackAsync("ac_" + company.CompanyCode, company.Id);
+        await connect.HandleOAuthCallbackAsync("ac_" + company.CompanyCode, IssueState(connect, company.Id), company.Id);
         var account = (await LoadAsync(company.Id)).StripeAccountId!;
 
         var invoice = await connect.CreatePaymentIntentAsync(account, 100.10m, 3.005m, "USD", "payer@pay.example", "INV-77", 77);
@@ -283,6 +285,9 @@ public class StripeTests(AppFixture app)
         Assert.Equal((false, (string?)null, (string?)null), (refused.Success, refused.ClientSecret, refused.PaymentIntentId));
         Assert.Contains("acct_unknown", refused.Error);
     }
+
+    private static string IssueState(IStripeConnectService connect, int companyId) =>
+        connect.GetOAuthUrl(companyId, "https://app.example/connect").Split("&state=")[1];
 
     private async Task<Company> LoadAsync(int companyId)
     {

@@ -1722,7 +1722,8 @@ public class ApplicationDbContext : IdentityDbContext<ApplicationUser>
     /// </summary>
     private void SeedInitialData(ModelBuilder modelBuilder)
     {
-        // Seed default pricing tiers
+        // Seed default pricing tiers. CreatedAt is fixed, the values the last migration wrote, so
+        // the model is the same on every build and a new migration does not rewrite these rows.
         modelBuilder.Entity<PricingTier>().HasData(
             new PricingTier
             {
@@ -1731,7 +1732,7 @@ public class ApplicationDbContext : IdentityDbContext<ApplicationUser>
                 Description = "Standard pricing for regular customers",
                 DiscountPercent = 0,
                 IsActive = true,
-                CreatedAt = DateTime.UtcNow
+                CreatedAt = new DateTime(2026, 4, 15, 1, 2, 0, 308, DateTimeKind.Utc).AddTicks(3161)
             },
             new PricingTier
             {
@@ -1740,7 +1741,7 @@ public class ApplicationDbContext : IdentityDbContext<ApplicationUser>
                 Description = "5% discount for preferred customers",
                 DiscountPercent = 5,
                 IsActive = true,
-                CreatedAt = DateTime.UtcNow
+                CreatedAt = new DateTime(2026, 4, 15, 1, 2, 0, 308, DateTimeKind.Utc).AddTicks(3167)
             },
             new PricingTier
             {
@@ -1749,7 +1750,7 @@ public class ApplicationDbContext : IdentityDbContext<ApplicationUser>
                 Description = "10% discount for premium customers",
                 DiscountPercent = 10,
                 IsActive = true,
-                CreatedAt = DateTime.UtcNow
+                CreatedAt = new DateTime(2026, 4, 15, 1, 2, 0, 308, DateTimeKind.Utc).AddTicks(3169)
             }
         );
     }

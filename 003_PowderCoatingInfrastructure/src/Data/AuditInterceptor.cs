@@ -43,7 +43,7 @@ public class AuditInterceptor : SaveChangesInterceptor
 
     // Audit entries captured during SavingChanges, inserted via raw SQL in SavedChanges.
     // ConditionalWeakTable automatically cleans up entries when the DbContext is GC'd.
-    private readonly System.Runtime.CompilerServices.ConditionalWeakTable<DbContext, List<AuditLog>> _pending = new();
+    private readonly System.Runtime.CompilerServices.ConditionalWeakTable<DbContext, List<(AuditLog Log, EntityEntry Entry)>> _pending = new();
 
     private const string InsertSql = """
         INSERT INTO AuditLogs
@@ -115,8 +115,8 @@ public class AuditInterceptor : SaveChangesInterceptor
         // rows a second time.
         _pending.Remove(context);
 
-        foreach (var log in entries)
-            InsertSync(context, log);
+        foreach (var pending in entries)
+            InsertSync(context, WithInsertedId(pending));
     }
 
     private async Task FlushAsync(DbContext? context, CancellationToken ct)
@@ -126,13 +126,24 @@ public class AuditInterceptor : SaveChangesInterceptor
 
         _pending.Remove(context);
 
-        foreach (var log in entries)
-            await InsertAsync(context, log, ct);
+        foreach (var pending in entries)
+            await InsertAsync(context, WithInsertedId(pending), ct);
     }
 
-    private List<AuditLog> BuildEntries(DbContext context)
+    /// <summary>
+    /// A store-generated key is known only once the insert has run, so a Created row reads its
+    /// entity's Id again after the save.
+    /// </summary>
+    private static AuditLog WithInsertedId((AuditLog Log, EntityEntry Entry) pending)
     {
-        var entries = new List<AuditLog>();
+        if (pending.Log.Action == "Created")
+            pending.Log.EntityId = pending.Entry.Properties.FirstOrDefault(p => p.Metadata.Name == "Id")?.CurrentValue?.ToString();
+        return pending.Log;
+    }
+
+    private List<(AuditLog Log, EntityEntry Entry)> BuildEntries(DbContext context)
+    {
+        var entries = new List<(AuditLog Log, EntityEntry Entry)>();
         var (userId, userName, companyId, ipAddress) = GetRequestContext();
 
         foreach (var entry in context.ChangeTracker.Entries())
@@ -150,7 +161,7 @@ public class AuditInterceptor : SaveChangesInterceptor
                 case EntityState.Added:
                     action = "Created";
                     // Added entities are read before the insert, so a store-generated Id may still
-                    // be temporary or zero at this point.
+                    // be temporary or zero at this point; the flush reads it again after the save.
                     newValues = SerializeProperties(entry.CurrentValues, null);
                     break;
 
@@ -189,7 +200,7 @@ public class AuditInterceptor : SaveChangesInterceptor
             }
 
             // Id is read from the current values; for Added rows this is the pre-insert value, for
-            // example 0 for an identity key.
+            // example 0 for an identity key, which WithInsertedId replaces after the save.
             var entityId = entry.Properties.FirstOrDefault(p => p.Metadata.Name == "Id")?.CurrentValue?.ToString();
             var entityDescription = GetDescription(entry);
             // The entity's own CompanyId wins over the claim, so admin edits across companies are
@@ -197,7 +208,7 @@ public class AuditInterceptor : SaveChangesInterceptor
             // claim value.
             var entryCompanyId = entry.Properties.FirstOrDefault(p => p.Metadata.Name == "CompanyId")?.CurrentValue as int? ?? companyId;
 
-            entries.Add(new AuditLog
+            entries.Add((new AuditLog
             {
                 UserId = userId,
                 UserName = userName,
@@ -210,7 +221,7 @@ public class AuditInterceptor : SaveChangesInterceptor
                 NewValues = newValues,
                 IpAddress = ipAddress,
                 Timestamp = DateTime.UtcNow,
-            });
+            }, entry));
         }
 
         return entries;

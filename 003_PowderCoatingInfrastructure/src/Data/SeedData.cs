@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using PowderCoating.Core.Entities;
 using PowderCoating.Core.Enums;
@@ -33,7 +34,7 @@ public static class SeedData
 
         // Must run before SeedAdminUsersAsync, whose AddToRoleAsync calls name these roles.
         await SeedRolesAsync(roleManager);
-        await SeedAdminUsersAsync(userManager, defaultCompany);
+        await SeedAdminUsersAsync(userManager, defaultCompany, serviceProvider.GetRequiredService<IConfiguration>());
         await SeedInventoryItemsAsync(context, defaultCompany);
         await SeedOperatingCostsAsync(context, defaultCompany);
         await SeedNotificationTemplatesAsync(context, defaultCompany);
@@ -357,10 +358,14 @@ public static class SeedData
 
     /// <summary>
     /// Creates the seed accounts, each only if no user with that email exists. An existing account
-    /// is never updated, so changes to the fields below only affect fresh databases.
+    /// is never updated, so changes to the fields below only affect fresh databases. The passwords
+    /// come from the settings SeedData:SuperAdminPassword, SeedData:CompanyAdminPassword and
+    /// SeedData:ManagerPassword; Identity refuses an empty one, so an account whose password is not
+    /// set is not created.
     /// </summary>
-    private static async Task SeedAdminUsersAsync(UserManager<ApplicationUser> userManager, Company defaultCompany)
+    private static async Task SeedAdminUsersAsync(UserManager<ApplicationUser> userManager, Company defaultCompany, IConfiguration configuration)
     {       
+        var superAdminPassword = configuration["SeedData:SuperAdminPassword"] ?? string.Empty;
         // SuperAdmin - Portal-level admin
         var superAdmin = await userManager.FindByEmailAsync("superadmin@shop.example");
         // The lookup is by email. Because UserName equals Email here, the same address also
@@ -399,7 +404,7 @@ public static class SeedData
             // The role is attached only when creation succeeds. If the password policy or a
             // validator rejects the user, nothing is saved, and the next run tries again because
             // the email lookup still finds no user.
-            if ((await userManager.CreateAsync(superAdmin, "SuperAdmin123!")).Succeeded)
+            if ((await userManager.CreateAsync(superAdmin, superAdminPassword)).Succeeded)
             {
                 await userManager.AddToRoleAsync(superAdmin, "SuperAdmin");
             }
@@ -438,7 +443,7 @@ public static class SeedData
             };
 
             // Uses the same password and the same success check as the first super admin.
-            if ((await userManager.CreateAsync(superAdmin2, "SuperAdmin123!")).Succeeded)
+            if ((await userManager.CreateAsync(superAdmin2, superAdminPassword)).Succeeded)
             {
                 await userManager.AddToRoleAsync(superAdmin2, "SuperAdmin");
             }
@@ -480,7 +485,7 @@ public static class SeedData
             };
 
             // Assigned the Identity role "Administrator", not "CompanyAdmin".
-            if ((await userManager.CreateAsync(companyAdmin, "CompanyAdmin123!")).Succeeded)
+            if ((await userManager.CreateAsync(companyAdmin, configuration["SeedData:CompanyAdminPassword"] ?? string.Empty)).Succeeded)
             {
                 await userManager.AddToRoleAsync(companyAdmin, "Administrator");
             }
@@ -516,7 +521,7 @@ public static class SeedData
             };
 
             // The CompanyRole string and the Identity role are both "Manager" for this account.
-            if ((await userManager.CreateAsync(manager, "Manager123!")).Succeeded)
+            if ((await userManager.CreateAsync(manager, configuration["SeedData:ManagerPassword"] ?? string.Empty)).Succeeded)
             {
                 await userManager.AddToRoleAsync(manager, "Manager");
             }

@@ -2222,8 +2222,9 @@ public class CsvImportService : ICsvImportService
                         existing.Notes = record.Notes ?? existing.Notes;
                         existing.UpdatedAt = now;
 
-                        // The matched vendor is an entity already loaded by the unit of work, so
-                        // saving is enough to persist the changes without an explicit update call.
+                        // The matched vendor was loaded by the unit of work, but a failed row clears
+                        // the tracker, so it is marked for update before saving.
+                        await _unitOfWork.Vendors.UpdateAsync(existing);
                         await _unitOfWork.CompleteAsync();
                         result.Warnings.Add($"Row {rowNumber}: Updated existing vendor '{cleanCompanyName}'.");
                         result.SuccessCount++;
@@ -2262,11 +2263,12 @@ public class CsvImportService : ICsvImportService
                 }
                 catch (Exception ex)
                 {
-                    // This method never clears the change tracker after a failure. An entity that
-                    // failed to save stays tracked into the next row's save.
+                    // The tracker is cleared so the entity that failed to save is not sent again
+                    // with the next row's save.
                     result.Errors.Add($"Row {rowNumber}: Database error - {ex.Message}");
                     result.ErrorCount++;
                     _logger.LogError(ex, "Error saving vendor at row {RowNumber}", rowNumber);
+                    _unitOfWork.ClearChangeTracker();
                 }
             }
 
@@ -2395,8 +2397,9 @@ public class CsvImportService : ICsvImportService
                         existingWorker.Notes = record.Notes ?? existingWorker.Notes;
                         existingWorker.UpdatedAt = now;
 
-                        // The matched worker is already loaded, so saving alone persists the
-                        // update.
+                        // The matched worker is already loaded, but a failed row clears the
+                        // tracker, so it is marked for update before saving.
+                        await _unitOfWork.ShopWorkers.UpdateAsync(existingWorker);
                         await _unitOfWork.CompleteAsync();
                         result.Warnings.Add($"Row {rowNumber}: Updated existing shop worker '{record.Name}'.");
                         result.SuccessCount++;
@@ -2427,6 +2430,7 @@ public class CsvImportService : ICsvImportService
                     result.Errors.Add($"Row {rowNumber}: Database error - {ex.Message}");
                     result.ErrorCount++;
                     _logger.LogError(ex, "Error saving shop worker at row {RowNumber}", rowNumber);
+                    _unitOfWork.ClearChangeTracker();
                 }
             }
 
@@ -2543,6 +2547,9 @@ public class CsvImportService : ICsvImportService
                         if (record.IsActive.HasValue) existingService.IsActive = record.IsActive.Value;
                         existingService.UpdatedAt = now;
 
+                        // A failed row clears the tracker, so the loaded service is marked for
+                        // update before saving.
+                        await _unitOfWork.PrepServices.UpdateAsync(existingService);
                         await _unitOfWork.CompleteAsync();
                         result.Warnings.Add($"Row {rowNumber}: Updated existing prep service '{record.ServiceName}'.");
                         result.SuccessCount++;
@@ -2571,6 +2578,7 @@ public class CsvImportService : ICsvImportService
                     result.Errors.Add($"Row {rowNumber}: Database error - {ex.Message}");
                     result.ErrorCount++;
                     _logger.LogError(ex, "Error saving prep service at row {RowNumber}", rowNumber);
+                    _unitOfWork.ClearChangeTracker();
                 }
             }
 

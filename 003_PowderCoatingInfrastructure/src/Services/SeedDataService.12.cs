@@ -39,6 +39,7 @@ public partial class SeedDataService : ISeedDataService
                          j.JobStatus.StatusCode == "READY_FOR_PICKUP" ||
                          j.JobStatus.StatusCode == "DELIVERED"))
             .Include(j => j.JobStatus)
+            .Include(j => j.JobItems)
             .OrderBy(j => j.Id)
             .ToListAsync();
 
@@ -69,6 +70,8 @@ public partial class SeedDataService : ISeedDataService
 
         // 2. Several additions (restocks) — spread over recent weeks
         var restockItems = items.Take(Math.Min(8, items.Count)).ToList();
+        // Each restock adds to the balance the item had after the one before.
+        var restockBalances = restockItems.ToDictionary(i => i.Id, i => i.QuantityOnHand > 0 ? i.QuantityOnHand : 25m);
         foreach (var (daysAgo, fraction) in new[] { (85, 1.2m), (55, 1.0m), (25, 0.9m) })
         {
             // Only the first four items are restocked, each once per date, so there are at most 12
@@ -88,7 +91,7 @@ public partial class SeedDataService : ISeedDataService
                     TransactionDate = now.AddDays(-daysAgo),
                     Reference = $"PO-{now.AddDays(-daysAgo):yyMM}-{item.Id:D3}",
                     Notes = "Scheduled restock",
-                    BalanceAfter = addQty + (item.QuantityOnHand > 0 ? item.QuantityOnHand : 25m),
+                    BalanceAfter = restockBalances[item.Id] += addQty,
                     CompanyId = company.Id,
                     CreatedAt = now.AddDays(-daysAgo)
                 });

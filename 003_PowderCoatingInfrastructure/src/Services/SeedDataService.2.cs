@@ -29,11 +29,11 @@ public partial class SeedDataService : ISeedDataService
             .OrderBy(s => s.DisplayOrder)
             .ToListAsync();
         var customers = await _context.Set<Customer>().IgnoreQueryFilters()
-            .Where(c => c.CompanyId == company.Id)
+            .Where(c => c.CompanyId == company.Id && !c.IsDeleted)
             .OrderBy(c => c.Id)
             .ToListAsync();
         var jobs = await _context.Set<Job>().IgnoreQueryFilters()
-            .Where(j => j.CompanyId == company.Id)
+            .Where(j => j.CompanyId == company.Id && !j.IsDeleted)
             .OrderBy(j => j.Id)
             .ToListAsync();
         var users = await _context.Set<ApplicationUser>()

@@ -107,9 +107,10 @@ public partial class SeedDataService : ISeedDataService
     // Seed essential data that every system needs
     public async Task<SeedDataResult> SeedSystemDataAsync()
     {
-        // Success starts true and is cleared only by the catch below.
+        // Success starts true and is cleared by a refused account or by the catch below.
         var result = new SeedDataResult { Success = true };
         var details = new List<string>();
+        var errors = new List<string>();
 
         // Unlike company seeding, this method stops at the first exception. Later steps are
         // skipped and Details stays unset, because it is only assigned on success.
@@ -134,7 +135,7 @@ public partial class SeedDataService : ISeedDataService
             
             // Seed SuperAdmin users
             var superAdminsSeeded = await SeedSuperAdminUsersAsync(defaultCompany
-                ?? await _context.Companies.IgnoreQueryFilters().FirstAsync(c => c.CompanyCode == "DEMO"));
+                ?? await _context.Companies.IgnoreQueryFilters().FirstAsync(c => c.CompanyCode == "DEMO"), errors);
             if (superAdminsSeeded > 0)
             {
                 details.Add($"✓ {superAdminsSeeded} SuperAdmin user(s) created");
@@ -158,7 +159,12 @@ public partial class SeedDataService : ISeedDataService
             }
 
             result.Details = details;
-            result.Message = "System data seeded successfully";
+            // A refused account is reported without stopping the steps after it.
+            result.Success = errors.Count == 0;
+            result.Warnings.AddRange(errors);
+            result.Message = errors.Any()
+                ? $"System data seeded with {errors.Count} error(s): {string.Join(" ", errors)}"
+                : "System data seeded successfully";
         }
         catch (Exception ex)
         {
@@ -372,7 +378,7 @@ public partial class SeedDataService : ISeedDataService
         {
             try
             {
-                var demoUsersSeeded = await SeedDemoCompanyUsersAsync(company);
+                var demoUsersSeeded = await SeedDemoCompanyUsersAsync(company, errors);
                 details.Add(demoUsersSeeded > 0
                     ? $"✓ {demoUsersSeeded} demo user(s) created"
                     : $"• Demo users already exist (skipped)");
@@ -494,7 +500,7 @@ public partial class SeedDataService : ISeedDataService
         return created;
     }
 
-    private async Task<int> SeedSuperAdminUsersAsync(Company? defaultCompany)
+    private async Task<int> SeedSuperAdminUsersAsync(Company? defaultCompany, List<string> errors)
     {
         int created = 0;
         // Lookup by email makes the method repeatable: an existing account is left untouched and
@@ -530,17 +536,21 @@ public partial class SeedDataService : ISeedDataService
             };
             var result = await _userManager.CreateAsync(superAdmin, "<SUPERADMIN_PASSWORD>");
             // If Identity rejects the user, for example under password policy, nothing is counted,
-            // no role is assigned, and the failure is not reported.
+            // no role is assigned, and the failure is reported as an error.
             if (result.Succeeded)
             {
                 await _userManager.AddToRoleAsync(superAdmin, "SuperAdmin");
                 created++;
             }
+            else
+            {
+                errors.Add($"✗ SuperAdmin user: {string.Join(" ", result.Errors.Select(e => e.Description))}");
+            }
         }
         return created;
     }
 
-    private async Task<int> SeedDemoCompanyUsersAsync(Company company)
+    private async Task<int> SeedDemoCompanyUsersAsync(Company company, List<string> errors)
     {
         int created = 0;
 
@@ -579,6 +589,10 @@ public partial class SeedDataService : ISeedDataService
                 await _userManager.AddToRoleAsync(companyAdmin, "Administrator");
                 created++;
             }
+            else
+            {
+                errors.Add($"✗ Demo company admin: {string.Join(" ", result.Errors.Select(e => e.Description))}");
+            }
         }
         
         // Permission flags not set here keep their defaults, so this user gets only the listed
@@ -611,6 +625,10 @@ public partial class SeedDataService : ISeedDataService
             {
                 await _userManager.AddToRoleAsync(manager, "Manager");
                 created++;
+            }
+            else
+            {
+                errors.Add($"✗ Demo manager: {string.Join(" ", result.Errors.Select(e => e.Description))}");
             }
         }
 

@@ -287,7 +287,7 @@ public partial class SeedDataService : ISeedDataService
         }
 
         // The set has to stay at 16 entries to match the skip threshold above. If fewer than 16
-        // live rows exist, all 16 are inserted again, even codes that are already present.
+        // live rows exist, only the codes the company lacks are inserted.
         var statuses = new List<JobStatusLookup>
         {
             new() { StatusCode = "PENDING", DisplayName = "Pending", DisplayOrder = 1, ColorClass = "secondary", IconClass = "bi-clock", IsActive = true, IsSystemDefined = true, IsTerminalStatus = false, IsWorkInProgressStatus = false, WorkflowCategory = "Pre-Production", Description = "Job has been created and is awaiting approval", CompanyId = company.Id, CreatedAt = DateTime.UtcNow },
@@ -308,6 +308,12 @@ public partial class SeedDataService : ISeedDataService
             new() { StatusCode = "CANCELLED", DisplayName = "Cancelled", DisplayOrder = 16, ColorClass = "danger", IconClass = "bi-x-circle", IsActive = true, IsSystemDefined = true, IsTerminalStatus = true, IsWorkInProgressStatus = false, WorkflowCategory = "Other", Description = "Job has been cancelled", CompanyId = company.Id, CreatedAt = DateTime.UtcNow }
         };
 
+        // Codes the company already holds are left out, deleted ones too: the unique index on
+        // (CompanyId, StatusCode) counts soft-deleted rows.
+        var existingCodes = await _context.Set<JobStatusLookup>().IgnoreQueryFilters()
+            .Where(s => s.CompanyId == company.Id).Select(s => s.StatusCode).ToListAsync();
+        statuses.RemoveAll(s => existingCodes.Contains(s.StatusCode));
+
         // Every row shares one timestamp per entry. All rows are saved in one SaveChanges call, so
         // a failure stores none of them.
         await _context.Set<JobStatusLookup>().AddRangeAsync(statuses);
@@ -321,8 +327,7 @@ public partial class SeedDataService : ISeedDataService
     /// </summary>
     private async Task<int> SeedJobPriorityLookupsAsync(Core.Entities.Company company)
     {
-        // Soft-deleted rows are not counted, so a company whose priorities were deleted gets a
-        // fresh set of 5.
+        // Soft-deleted rows are not counted, but their codes are not inserted again below.
         var existingCount = await _context.Set<JobPriorityLookup>()
             .IgnoreQueryFilters()
             .CountAsync(p => p.CompanyId == company.Id && !p.IsDeleted);
@@ -343,6 +348,12 @@ public partial class SeedDataService : ISeedDataService
             new() { PriorityCode = "URGENT", DisplayName = "Urgent", DisplayOrder = 4, ColorClass = "danger", IconClass = "bi-exclamation-triangle", IsActive = true, IsSystemDefined = false, Description = "Urgent - requires immediate attention", CompanyId = company.Id, CreatedAt = DateTime.UtcNow },
             new() { PriorityCode = "RUSH", DisplayName = "Rush", DisplayOrder = 5, ColorClass = "danger", IconClass = "bi-lightning", IsActive = true, IsSystemDefined = false, Description = "Rush order - top priority", CompanyId = company.Id, CreatedAt = DateTime.UtcNow }
         };
+
+        // Codes the company already holds are left out, deleted ones too: the unique index on
+        // (CompanyId, PriorityCode) counts soft-deleted rows.
+        var existingCodes = await _context.Set<JobPriorityLookup>().IgnoreQueryFilters()
+            .Where(p => p.CompanyId == company.Id).Select(p => p.PriorityCode).ToListAsync();
+        priorities.RemoveAll(p => existingCodes.Contains(p.PriorityCode));
 
         await _context.Set<JobPriorityLookup>().AddRangeAsync(priorities);
         await _context.SaveChangesAsync();
@@ -393,8 +404,11 @@ public partial class SeedDataService : ISeedDataService
             new() { StatusCode = "REVISED", DisplayName = "Revised", DisplayOrder = 7, ColorClass = "info", IconClass = "bi-arrow-repeat", IsActive = true, IsSystemDefined = false, IsDraftStatus = false, IsApprovedStatus = false, IsConvertedStatus = false, Description = "Quote has been revised", CompanyId = company.Id, CreatedAt = DateTime.UtcNow }
         };
 
-        // As with the job statuses, a partial set of fewer than 7 rows gets all 7 inserted again
-        // alongside the existing ones.
+        // As with the job statuses, a partial set of fewer than 7 rows gets only the codes it lacks;
+        // the unique index on (CompanyId, StatusCode) counts soft-deleted rows too.
+        var existingCodes = await _context.Set<QuoteStatusLookup>().IgnoreQueryFilters()
+            .Where(s => s.CompanyId == company.Id).Select(s => s.StatusCode).ToListAsync();
+        statuses.RemoveAll(s => existingCodes.Contains(s.StatusCode));
         await _context.Set<QuoteStatusLookup>().AddRangeAsync(statuses);
         await _context.SaveChangesAsync();
 

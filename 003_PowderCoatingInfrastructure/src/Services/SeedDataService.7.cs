@@ -11,13 +11,13 @@ public partial class SeedDataService : ISeedDataService
     private async Task<int> SeedInventoryCategoryLookupsAsync(Company company)
     {
         // Soft-deleted rows are excluded by the predicate and not by the query filter. Deleted
-        // categories therefore don't count toward the nine, and the full set is added again.
+        // categories therefore don't count toward the nine.
         var existingCount = await _context.Set<InventoryCategoryLookup>()
             .IgnoreQueryFilters()
             .CountAsync(c => c.CompanyId == company.Id && !c.IsDeleted);
 
-        // Nine is the size of the list below. A company with one to eight categories still gets
-        // all nine inserted, which can duplicate the codes it already has.
+        // Nine is the size of the list below. A company with one to eight categories gets only the
+        // codes it lacks.
         if (existingCount >= 9) return 0;
 
         var categories = new List<InventoryCategoryLookup>
@@ -32,6 +32,12 @@ public partial class SeedDataService : ISeedDataService
             new() { CategoryCode = "TOOL", DisplayName = "Tools", DisplayOrder = 8, Description = "Tools and equipment supplies", IsActive = true, IsSystemDefined = false, CompanyId = company.Id, CreatedAt = DateTime.UtcNow },
             new() { CategoryCode = "OTHER", DisplayName = "Other", DisplayOrder = 9, Description = "Other miscellaneous inventory items", IsActive = true, IsSystemDefined = false, CompanyId = company.Id, CreatedAt = DateTime.UtcNow }
         };
+
+        // The unique index on (CompanyId, CategoryCode) counts soft-deleted rows, so their codes
+        // are left out too.
+        var existingCodes = await _context.Set<InventoryCategoryLookup>().IgnoreQueryFilters()
+            .Where(c => c.CompanyId == company.Id).Select(c => c.CategoryCode).ToListAsync();
+        categories.RemoveAll(c => existingCodes.Contains(c.CategoryCode));
 
         await _context.Set<InventoryCategoryLookup>().AddRangeAsync(categories);
         await _context.SaveChangesAsync();

@@ -82,8 +82,8 @@ namespace PowderCoating.Infrastructure.Services
                 new Account { AccountNumber = "6500", Name = "Rent & Facilities", AccountType = AccountType.Expense, AccountSubType = AccountSubType.Rent, IsSystem = false, IsActive = true, Description = "Shop rent and facility costs", CompanyId = company.Id, CreatedAt = now },
                 new Account { AccountNumber = "6600", Name = "Utilities", AccountType = AccountType.Expense, AccountSubType = AccountSubType.Utilities, IsSystem = false, IsActive = true, Description = "Electric, gas, water, and internet", CompanyId = company.Id, CreatedAt = now },
                 new Account { AccountNumber = "6700", Name = "Vehicle & Transportation", AccountType = AccountType.Expense, AccountSubType = AccountSubType.Travel, IsSystem = false, IsActive = true, Description = "Fuel, vehicle maintenance, and transport", CompanyId = company.Id, CreatedAt = now },
-                new Account { AccountNumber = "6800", Name = "Office Supplies", AccountType = AccountType.Expense, AccountSubType = AccountSubType.Other, IsSystem = false, IsActive = true, Description = "General office and administrative supplies", CompanyId = company.Id, CreatedAt = now },
-                new Account { AccountNumber = "6900", Name = "Bank Charges & Fees", AccountType = AccountType.Expense, AccountSubType = AccountSubType.Other, IsSystem = false, IsActive = true, Description = "Bank fees, merchant processing, and wire fees", CompanyId = company.Id, CreatedAt = now },
+                new Account { AccountNumber = "6800", Name = "Office Supplies", AccountType = AccountType.Expense, AccountSubType = AccountSubType.OfficeSupplies, IsSystem = false, IsActive = true, Description = "General office and administrative supplies", CompanyId = company.Id, CreatedAt = now },
+                new Account { AccountNumber = "6900", Name = "Bank Charges & Fees", AccountType = AccountType.Expense, AccountSubType = AccountSubType.BankCharges, IsSystem = false, IsActive = true, Description = "Bank fees, merchant processing, and wire fees", CompanyId = company.Id, CreatedAt = now },
                 new Account { AccountNumber = "6950", Name = "Depreciation Expense", AccountType = AccountType.Expense, AccountSubType = AccountSubType.Depreciation, IsSystem = false, IsActive = true, Description = "Depreciation on fixed assets", CompanyId = company.Id, CreatedAt = now },
                 new Account { AccountNumber = "6990", Name = "Other Expenses", AccountType = AccountType.Expense, AccountSubType = AccountSubType.Other, IsSystem = false, IsActive = true, Description = "Miscellaneous business expenses", CompanyId = company.Id, CreatedAt = now },
             };
@@ -100,8 +100,8 @@ namespace PowderCoating.Infrastructure.Services
 
         /// <summary>
         /// Adds the seven standard appointment statuses for the company and returns how many were
-        /// added, or 0 when seeding was skipped. The whole set is always added together, never only
-        /// the missing codes.
+        /// added, or 0 when seeding was skipped. Only the codes the company has no live row for are
+        /// added.
         /// </summary>
         private async Task<int> SeedAppointmentStatusLookupsAsync(Company company)
         {
@@ -115,7 +115,7 @@ namespace PowderCoating.Infrastructure.Services
                 return 0;
 
             // The threshold of 7 above matches the size of this list. With 1 to 6 live statuses,
-            // all seven are still added next to the existing ones, and codes are not compared.
+            // only the missing codes are added.
             // Only COMPLETED, CANCELLED and NO_SHOW are terminal. SCHEDULED, COMPLETED and
             // CANCELLED are system-defined. DisplayOrder runs 1 to 7 in list order.
             var statuses = new List<AppointmentStatusLookup>
@@ -129,12 +129,16 @@ namespace PowderCoating.Infrastructure.Services
                 new AppointmentStatusLookup { StatusCode = "RESCHEDULED", DisplayName = "Rescheduled", DisplayOrder = 7, ColorClass = "info", IconClass = "bi-arrow-repeat", IsActive = true, IsSystemDefined = false, IsTerminalStatus = false, Description = "Appointment has been rescheduled to a different time", CompanyId = company.Id, CreatedAt = DateTime.UtcNow }
             };
 
-            // The seven statuses are written in one save, and a failure throws before the count is
+            var existingCodes = await _context.Set<AppointmentStatusLookup>().IgnoreQueryFilters()
+                .Where(s => s.CompanyId == company.Id && !s.IsDeleted).Select(s => s.StatusCode).ToListAsync();
+            statuses.RemoveAll(s => existingCodes.Contains(s.StatusCode));
+
+            // The statuses are written in one save, and a failure throws before the count is
             // returned.
             await _context.Set<AppointmentStatusLookup>().AddRangeAsync(statuses);
             await _context.SaveChangesAsync();
 
-            // This is 7 whenever seeding ran.
+            // This is 7 when the company had no live status.
             return statuses.Count;
         }
 
@@ -150,7 +154,7 @@ namespace PowderCoating.Infrastructure.Services
                 .CountAsync(t => t.CompanyId == company.Id && !t.IsDeleted);
 
             // The 4 here equals the number of types below. A company with 1 to 3 live types gets
-            // all four added alongside them, because codes are not compared.
+            // only the missing codes.
             if (existingCount >= 4)
                 return 0;
 
@@ -164,12 +168,16 @@ namespace PowderCoating.Infrastructure.Services
                 new AppointmentTypeLookup { TypeCode = "JOB_WORK", DisplayName = "Scheduled Job Work", DisplayOrder = 4, ColorClass = "orange", IconClass = "bi-tools", RequiresJobLink = true, IsActive = true, IsSystemDefined = true, Description = "Scheduled work time for a specific job", CompanyId = company.Id, CreatedAt = DateTime.UtcNow }
             };
 
-            // The four types are written in one save, and a failure throws before the count is
+            var existingCodes = await _context.Set<AppointmentTypeLookup>().IgnoreQueryFilters()
+                .Where(t => t.CompanyId == company.Id && !t.IsDeleted).Select(t => t.TypeCode).ToListAsync();
+            types.RemoveAll(t => existingCodes.Contains(t.TypeCode));
+
+            // The types are written in one save, and a failure throws before the count is
             // returned.
             await _context.Set<AppointmentTypeLookup>().AddRangeAsync(types);
             await _context.SaveChangesAsync();
 
-            // This is 4 whenever seeding ran.
+            // This is 4 when the company had no live type.
             return types.Count;
         }
     }

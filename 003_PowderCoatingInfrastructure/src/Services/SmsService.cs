@@ -72,11 +72,12 @@ public class SmsService : ISmsService
         if (digits.Length == 11 && digits[0] == '1')
             return "+" + digits;
 
-        if (digits.Length == 10)
+        // Ten digits without a leading + are a US number; with one they are already international.
+        if (digits.Length == 10 && !phone.StartsWith("+"))
             return "+1" + digits;
 
         // International with country code already — just prepend +
-        if (phone.StartsWith("+") && digits.Length > 10)
+        if (phone.StartsWith("+") && digits.Length >= 10)
             return "+" + digits;
 
         return null; // Not a recognizable phone number

@@ -1,3 +1,5 @@
+using System.Security.Cryptography;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using PowderCoating.Application.Interfaces;
@@ -12,6 +14,10 @@ public class StripeConnectService : IStripeConnectService
     private readonly IConfiguration _configuration;
     private readonly IUnitOfWork _unitOfWork;
     private readonly ILogger<StripeConnectService> _logger;
+    private readonly IHttpContextAccessor _httpContextAccessor;
+
+    // The session key that holds the OAuth state issued to this user, with its company.
+    private const string OAuthStateSessionKey = "StripeConnectOAuthState";
 
     private string SecretKey => _configuration["Stripe:Connect:SecretKey"]!;
     private string ConnectClientId => _configuration["Stripe:Connect:ConnectClientId"]!;
@@ -26,24 +32,36 @@ public class StripeConnectService : IStripeConnectService
     public StripeConnectService(
         IConfiguration configuration,
         IUnitOfWork unitOfWork,
-        ILogger<StripeConnectService> logger)
+        ILogger<StripeConnectService> logger,
+        IHttpContextAccessor httpContextAccessor)
     {
         _configuration = configuration;
         _unitOfWork = unitOfWork;
         _logger = logger;
+        _httpContextAccessor = httpContextAccessor;
     }
 
     public string GetOAuthUrl(int companyId, string redirectUri)
     {
-        var state = companyId.ToString();
+        // A random state, kept in the user's session with the company it was issued for, so the
+        // callback can tell its own redirect from a forged one.
+        var state = Convert.ToHexString(RandomNumberGenerator.GetBytes(32));
+        _httpContextAccessor.HttpContext?.Session.SetString(OAuthStateSessionKey, $"{companyId}:{state}");
         return $"https://connect.stripe.com/oauth/authorize" +
                $"?response_type=code" +
                $"&client_id={ConnectClientId}&scope=read_write" +
                $"&redirect_uri={Uri.EscapeDataString(redirectUri)}&state={state}";
     }
 
-    public async Task<(bool Success, string? Error)> HandleOAuthCallbackAsync(string code, int companyId)
+    public async Task<(bool Success, string? Error)> HandleOAuthCallbackAsync(string code, string state, int companyId)
     {
+        // Only the state issued to this session for this company is taken, and only once.
+        var session = _httpContextAccessor.HttpContext?.Session;
+        var issued = session?.GetString(OAuthStateSessionKey);
+        session?.Remove(OAuthStateSessionKey);
+        if (issued == null || issued != $"{companyId}:{state}")
+            return (false, "Invalid OAuth state.");
+
         try
         {
             var service = new OAuthTokenService(CreateClient());

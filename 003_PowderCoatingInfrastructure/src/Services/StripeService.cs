@@ -463,7 +463,7 @@ namespace PowderCoating.Infrastructure.Services
             await _unitOfWork.CompleteAsync();
 
             _logger.LogInformation("Company {CompanyId} subscription deleted — deactivated", company.Id);
-            _inApp.CreateForSuperAdminsAsync(
+            await _inApp.CreateForSuperAdminsAsync(
                 "Subscription Canceled",
                 $"{company.CompanyName} subscription was canceled via Stripe.",
                 "SubscriptionCanceled",
@@ -489,7 +489,7 @@ namespace PowderCoating.Infrastructure.Services
             await _unitOfWork.CompleteAsync();
 
             _logger.LogWarning("Company {CompanyId} payment failed — set to grace period", company.Id);
-            _inApp.CreateForSuperAdminsAsync(
+            await _inApp.CreateForSuperAdminsAsync(
                 "Subscription Payment Failed",
                 $"{company.CompanyName} subscription payment failed — moved to grace period.",
                 "PaymentFailed",

@@ -6,7 +6,7 @@ namespace PowderCoating.Application.Interfaces;
 public interface IStripeConnectService
 {
     string GetOAuthUrl(int companyId, string redirectUri);
-    Task<(bool Success, string? Error)> HandleOAuthCallbackAsync(string code, int companyId);
+    Task<(bool Success, string? Error)> HandleOAuthCallbackAsync(string code, string state, int companyId);
     Task<(bool Success, string? Error)> DisconnectAsync(int companyId);
 
     Task<(bool Success, string? ClientSecret, string? PaymentIntentId, string? Error)>
