@@ -228,14 +228,14 @@ public partial class SeedDataService : ISeedDataService
                         // 48 hours from CreatedAt.
                         var changeDate = job.CreatedAt.AddHours(hoursOffset);
 
-                        // If change date is in the future, adjust it
-                        if (changeDate > now)
+                        // If change date is past its slot before now, adjust it
+                        if (changeDate > now.AddMinutes(-(transitionCount - i) * 10))
                         {
-                            // Pulls a future timestamp back to shortly before now, keeping
-                            // transitions in order: each earlier step lands 10 minutes further
+                            // Pulls a late timestamp back to its slot shortly before now, keeping
+                            // transitions in order: each earlier step's slot is 10 minutes further
                             // back. Example: 5 transitions, step i=2 gives now minus 30 minutes
-                            // and i=4 gives now minus 10 minutes. Steps that were not pushed past
-                            // now keep their offset from CreatedAt.
+                            // and i=4 gives now minus 10 minutes. Steps earlier than their slot
+                            // keep their offset from CreatedAt, so they stay before the later ones.
                             changeDate = now.AddMinutes(-(transitionCount - i) * 10);
                         }
 
