@@ -308,7 +308,7 @@ public class CsvImportTests(AppFixture app)
     }
 
     [Fact]
-    public async Task Vendors_InsertStrippingQuotes_NameRequired_RepeatedNameInsertedAgain_ThenUpdateByName()
+    public async Task Vendors_InsertStrippingQuotes_NameRequired_RepeatedNameUpdatesTheNewVendor_ThenUpdateByName()
     {
         var first = await ImportAsync(""""
             CompanyName,ContactName,Email,CreditLimit
@@ -319,6 +319,7 @@ public class CsvImportTests(AppFixture app)
             """", (s, f, c) => s.ImportVendorsAsync(f, c));
         Assert.Equal((4, 3, 1), (first.TotalRows, first.SuccessCount, first.ErrorCount));
         Assert.Equal(["Row 3: CompanyName is required."], first.Errors);
+        Assert.Equal(["Row 4: Updated existing vendor 'Vend B'."], first.Warnings);
 
         var second = await ImportAsync("""
             CompanyName,Email,IsPreferred
@@ -327,7 +328,7 @@ public class CsvImportTests(AppFixture app)
         Assert.Equal(1, second.SuccessCount);
         Assert.Equal(["Row 1: Updated existing vendor 'vend a'."], second.Warnings);
         var vendors = await RowsAsync<Vendor>(v => v.CompanyName.StartsWith("Vend "));
-        Assert.Equal([("Vend A", "Pat", "new@vend.example", (decimal?)500m, true), ("Vend B", "Sam", null, null, false), ("Vend B", "Sam Again", null, null, false)],
+        Assert.Equal([("Vend A", "Pat", "new@vend.example", (decimal?)500m, true), ("Vend B", "Sam Again", null, null, false)],
             vendors.Select(v => (v.CompanyName, v.ContactName, v.Email, v.CreditLimit, v.IsPreferred)));
     }
 

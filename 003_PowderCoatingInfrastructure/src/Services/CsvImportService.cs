@@ -2231,8 +2231,7 @@ public class CsvImportService : ICsvImportService
                         continue;
                     }
 
-                    // New vendors are not added to vendorDict, so a name repeated in the same file
-                    // reaches the insert path again.
+                    // A new vendor joins vendorDict, so a name repeated in the same file updates it.
                     var newVendor = new Core.Entities.Vendor
                     {
                         CompanyId = companyId,
@@ -2259,6 +2258,7 @@ public class CsvImportService : ICsvImportService
 
                     await _unitOfWork.Vendors.AddAsync(newVendor);
                     await _unitOfWork.CompleteAsync();
+                    vendorDict[key] = newVendor;
                     result.SuccessCount++;
                 }
                 catch (Exception ex)
@@ -2951,11 +2951,11 @@ public class CsvImportService : ICsvImportService
         var result = new CsvImportResultDto();
 
         // The account snapshot is taken before the file is read. Accounts added earlier in the
-        // same file are not found again, so a repeated number in the file is queued twice.
+        // same file join it, so a repeated number in the file updates the queued account.
         try
         {
             // Accounts are loaded before the file is read. Every row then checks against the same
-            // snapshot, and accounts added by earlier rows of this file are not in accountDict.
+            // snapshot, to which accounts added by earlier rows of this file are joined.
             var existingAccounts = await _unitOfWork.Accounts.GetAllAsync();
             var accountDict = existingAccounts
                 .Where(a => !string.IsNullOrEmpty(a.AccountNumber))
@@ -3014,11 +3014,11 @@ public class CsvImportService : ICsvImportService
                     }
 
                     DateTime? openingBalanceDate = null;
-                    // DateTime.TryParse here uses the current culture, not InvariantCulture. A
-                    // value that does not parse is silently dropped, so on update the stored
+                    // The date is read in InvariantCulture, like the rest of the file. A value
+                    // that does not parse is silently dropped, so on update the stored
                     // OpeningBalanceDate is kept.
                     if (!string.IsNullOrWhiteSpace(record.OpeningBalanceDate) &&
-                        DateTime.TryParse(record.OpeningBalanceDate, out var parsedDate))
+                        DateTime.TryParse(record.OpeningBalanceDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsedDate))
                     {
                         openingBalanceDate = parsedDate;
                     }
@@ -3051,8 +3051,10 @@ public class CsvImportService : ICsvImportService
                         existing.UpdatedAt = DateTime.UtcNow;
 
                         // Nothing is saved per row in this method. Updates and adds are only
-                        // queued, and SuccessCount counts queued rows.
-                        await _unitOfWork.Accounts.UpdateAsync(existing);
+                        // queued, and SuccessCount counts queued rows. An account added by an
+                        // earlier row is still queued as an insert and carries these changes.
+                        if (existing.Id != 0)
+                            await _unitOfWork.Accounts.UpdateAsync(existing);
                         result.SuccessCount++;
                     }
                     else
@@ -3074,6 +3076,7 @@ public class CsvImportService : ICsvImportService
                         };
 
                         await _unitOfWork.Accounts.AddAsync(newAccount);
+                        accountDict[key] = newAccount;
                         result.SuccessCount++;
                     }
                 }

@@ -378,10 +378,12 @@ public partial class SeedDataService : ISeedDataService
         {
             try
             {
+                var errorCountBefore = errors.Count;
                 var demoUsersSeeded = await SeedDemoCompanyUsersAsync(company, errors);
-                details.Add(demoUsersSeeded > 0
-                    ? $"✓ {demoUsersSeeded} demo user(s) created"
-                    : $"• Demo users already exist (skipped)");
+                if (demoUsersSeeded > 0 || errors.Count == errorCountBefore)
+                    details.Add(demoUsersSeeded > 0
+                        ? $"✓ {demoUsersSeeded} demo user(s) created"
+                        : $"• Demo users already exist (skipped)");
                 // Adding zero is harmless when both accounts already exist.
                 result.ItemsSeeded += demoUsersSeeded;
             }
