@@ -10,7 +10,7 @@ using PowderCoating.Core.Entities;
 
 namespace PowderCoating.Tests;
 
-/// <summary>The AI jobs (J44–J52) against the Anthropic stand-in, and their own checks.</summary>
+/// <summary>The AI jobs against the Anthropic stand-in, and their own checks.</summary>
 [Collection(AppCollection.Name)]
 public class AiServicesTests(AppFixture app)
 {

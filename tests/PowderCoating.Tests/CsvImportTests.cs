@@ -10,7 +10,7 @@ using PowderCoating.Core.Enums;
 namespace PowderCoating.Tests;
 
 /// <summary>
-/// CSV templates (J30) and imports (J31–J43), run by a user of a company of this class's own whose
+/// CSV templates and imports, run by a user of a company of this class's own whose
 /// lookups (statuses, priorities, types, categories, prep services, chart of accounts) are seeded.
 /// </summary>
 [Collection(AppCollection.Name)]

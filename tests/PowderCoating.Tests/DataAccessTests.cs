@@ -6,7 +6,7 @@ using PowderCoating.Core.Interfaces;
 
 namespace PowderCoating.Tests;
 
-/// <summary>Unit of work and repositories (J03) and the platform settings store (J27).</summary>
+/// <summary>The unit of work, the repositories and the platform settings store.</summary>
 [Collection(AppCollection.Name)]
 public class DataAccessTests(AppFixture app)
 {

@@ -8,7 +8,7 @@ using PowderCoating.Infrastructure.Data;
 
 namespace PowderCoating.Tests;
 
-/// <summary>Account ledger (J28) and account balance maintenance (J29).</summary>
+/// <summary>Account ledger and account balance maintenance.</summary>
 [Collection(AppCollection.Name)]
 public class LedgerTests(AppFixture app)
 {

@@ -8,7 +8,7 @@ using PowderCoating.Core.Enums;
 
 namespace PowderCoating.Tests;
 
-/// <summary>Customer and shop notifications (J15–J24) and platform-admin emails (J26) through the SendGrid and Twilio stand-ins.</summary>
+/// <summary>Customer and shop notifications and platform-admin emails through the SendGrid and Twilio stand-ins.</summary>
 [Collection(AppCollection.Name)]
 public class NotificationTests(AppFixture app) : IAsyncLifetime
 {

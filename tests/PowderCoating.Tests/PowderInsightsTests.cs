@@ -5,7 +5,7 @@ using PowderCoating.Core.Entities;
 
 namespace PowderCoating.Tests;
 
-/// <summary>Powder insights (J53–J55) on a company of the test's own, as that company's user.</summary>
+/// <summary>Powder insights on a company of the test's own, as that company's user.</summary>
 [Collection(AppCollection.Name)]
 public class PowderInsightsTests(AppFixture app)
 {

@@ -5,7 +5,7 @@ using PowderCoating.Core.Entities;
 
 namespace PowderCoating.Tests;
 
-/// <summary>Admin seeding (J57–J60) through ISeedDataService, as a super admin's request.</summary>
+/// <summary>Admin seeding through ISeedDataService, as a super admin's request.</summary>
 [Collection(AppCollection.Name)]
 public class SeedDataServiceTests(AppFixture app)
 {

@@ -5,7 +5,7 @@ using PowderCoating.Application.Interfaces;
 
 namespace PowderCoating.Tests;
 
-/// <summary>One email (SendGrid) and one SMS (J25, Twilio) through the stand-ins; the AI help reply (J52) is tested in AiServicesTests.</summary>
+/// <summary>One email (SendGrid) and one SMS (Twilio) through the stand-ins; the AI help reply is tested in AiServicesTests.</summary>
 [Collection(AppCollection.Name)]
 public class StandInTests(AppFixture app)
 {

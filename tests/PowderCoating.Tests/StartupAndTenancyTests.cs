@@ -6,7 +6,7 @@ using PowderCoating.Infrastructure.Data;
 
 namespace PowderCoating.Tests;
 
-/// <summary>Startup seeding (J56), tenant isolation (J01), audit log (J02) and sign-in claims (J04).</summary>
+/// <summary>Startup seeding, tenant isolation, audit log and sign-in claims.</summary>
 [Collection(AppCollection.Name)]
 public class StartupAndTenancyTests(AppFixture app)
 {

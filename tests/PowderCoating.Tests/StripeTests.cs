@@ -11,7 +11,7 @@ using PowderCoating.Core.Enums;
 
 namespace PowderCoating.Tests;
 
-/// <summary>Stripe subscriptions (J08–J12) and Connect payments (J13–J14) against the Stripe stand-in.</summary>
+/// <summary>Stripe subscriptions and Connect payments against the Stripe stand-in.</summary>
 [Collection(AppCollection.Name)]
 public class StripeTests(AppFixture app)
 {

@@ -6,7 +6,7 @@ using PowderCoating.Core.Interfaces;
 
 namespace PowderCoating.Tests;
 
-/// <summary>Plan limits (J05), subscription status (J06) and AI entitlement (J07).</summary>
+/// <summary>Plan limits, subscription status and AI entitlement.</summary>
 [Collection(AppCollection.Name)]
 public class SubscriptionServiceTests(AppFixture app)
 {
