@@ -390,9 +390,9 @@ namespace PowderCoating.Infrastructure.Services
         {
             return subType switch
             {
-                var st when (int)st >= 1 && (int)st <= 7 => true, // Assets (1-7)
+                var st when st >= AccountSubType.Checking && st <= AccountSubType.OtherAsset => true, // Assets (1-7)
                 AccountSubType.CostOfGoodsSold => true,
-                var st when (int)st >= 50 => true, // Expenses (50+)
+                var st when st >= AccountSubType.Advertising => true, // Expenses (50+)
                 _ => false
             };
         }
