@@ -76,11 +76,9 @@ public class AiHelpService : IAiHelpService
 
             // The reply falls back from FirstMessage to the first text block and then to a fixed
             // message, so a null is never returned.
-            var text = response.FirstMessage?.Text
+            return response.FirstMessage?.Text
                     ?? response.Content?.OfType<TextContent>().FirstOrDefault()?.Text
                     ?? "I wasn't able to generate a response. Please try again.";
-
-            return text;
         }
         catch (OperationCanceledException)
         {

@@ -402,7 +402,7 @@ public class PowderInsightsService : IPowderInsightsService
 
     private async Task<List<WastePatternDto>> GetWastePatternsAsync(int companyId)
     {
-        var logs = await _context.PowderUsageLogs
+        return await _context.PowderUsageLogs
             .Include(l => l.Job)
             .Include(l => l.JobItem)
             .Include(l => l.JobItemCoat)
@@ -427,7 +427,5 @@ public class PowderInsightsService : IPowderInsightsService
                 JobDate = l.RecordedAt
             })
             .ToListAsync();
-
-        return logs;
     }
 }
