@@ -3,6 +3,7 @@ using Microsoft.Extensions.Logging;
 using PowderCoating.Application.DTOs.Powder;
 using PowderCoating.Application.Interfaces;
 using PowderCoating.Infrastructure.Data;
+using PowderCoating.Shared.Constants;
 
 namespace PowderCoating.Infrastructure.Services;
 
@@ -33,8 +34,8 @@ public class PowderInsightsService : IPowderInsightsService
             .Distinct()
             .CountAsync();
 
-        var layer3Min = 150;
-        var layer2Min = 10;
+        var layer3Min = AppConstants.PowderInsights.Layer3MinJobs;
+        var layer2Min = AppConstants.PowderInsights.Layer2MinJobs;
 
         return new PowderDataReadiness
         {
