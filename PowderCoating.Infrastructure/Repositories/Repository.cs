@@ -12,12 +12,10 @@ namespace PowderCoating.Infrastructure.Repositories
     /// </summary>
     public class Repository<T> : IRepository<T> where T : BaseEntity
     {
-        private readonly ApplicationDbContext _context;
         private readonly DbSet<T> _dbSet;
 
         public Repository(ApplicationDbContext context)
         {
-            _context = context;
             _dbSet = context.Set<T>();
         }
 
