@@ -2083,11 +2083,8 @@ public class CsvImportService : ICsvImportService
             }
 
             // Process inserts
-            foreach (var inserted in maintenanceToInsert)
+            foreach (var (maintenanceRowNumber, maintenance) in maintenanceToInsert)
             {
-                var maintenanceRowNumber = inserted.RowNumber;
-                var maintenance = inserted.MaintenanceRecord;
-
                 try
                 {
                     await _unitOfWork.MaintenanceRecords.AddAsync(maintenance);
