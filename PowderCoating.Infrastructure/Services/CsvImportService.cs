@@ -885,7 +885,7 @@ public class CsvImportService : ICsvImportService
                             var categoryCode = System.Text.RegularExpressions.Regex
                                 .Replace(categoryName.ToUpper(), "[^A-Z0-9]", "_");
 
-                            var newCategory = new InventoryCategoryLookup
+                            category = new InventoryCategoryLookup
                             {
                                 CompanyId = companyId,
                                 CategoryCode = categoryCode,
@@ -897,7 +897,6 @@ public class CsvImportService : ICsvImportService
                                 CreatedAt = DateTime.UtcNow,
                                 UpdatedAt = DateTime.UtcNow
                             };
-                            category = newCategory;
                             await _unitOfWork.InventoryCategoryLookups.AddAsync(category);
                             // The category is saved at once so its Id is known for the item. It
                             // stays saved even if the item later fails.
