@@ -2228,7 +2228,7 @@ public class CsvImportService : ICsvImportService
                     }
 
                     // A new vendor joins vendorDict, so a name repeated in the same file updates it.
-                    var newVendor = new Core.Entities.Vendor
+                    var newVendor = new Vendor
                     {
                         CompanyId = companyId,
                         CompanyName = cleanCompanyName,
