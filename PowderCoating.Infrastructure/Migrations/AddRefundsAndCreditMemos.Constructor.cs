@@ -5,8 +5,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace PowderCoating.Infrastructure.Migrations
 {
     /// <inheritdoc />
-    public partial class AddRefundsAndCreditMemos
-        : Microsoft.EntityFrameworkCore.Migrations.Migration
+    public partial class AddRefundsAndCreditMemos : Migration
     {
         /// <summary>
         /// EF Core instantiates migrations by reflection, so a public parameterless constructor
