@@ -737,7 +737,7 @@ public class NotificationService : INotificationService
     private async Task<(string Subject, string Body)?> LoadTemplateAsync(
         int companyId, NotificationType type, NotificationChannel channel)
     {
-        var tmpl = await _context.NotificationTemplates
+        var template = await _context.NotificationTemplates
             .AsNoTracking()
             .FirstOrDefaultAsync(t => t.CompanyId == companyId
                 && t.NotificationType == type
@@ -746,8 +746,8 @@ public class NotificationService : INotificationService
 
         // A stored template that is inactive falls back to the built-in default instead of
         // suppressing the email. A soft-deleted template is ignored in the same way.
-        if (tmpl != null && tmpl.IsActive)
-            return (tmpl.Subject, tmpl.Body);
+        if (template != null && template.IsActive)
+            return (template.Subject, template.Body);
 
         return DefaultTemplates.Get(type, channel);
     }
@@ -756,14 +756,14 @@ public class NotificationService : INotificationService
         int companyId, NotificationType type,
         Dictionary<string, string> values, string defaultSubject)
     {
-        var tmpl = await LoadTemplateAsync(companyId, type, NotificationChannel.Email);
+        var template = await LoadTemplateAsync(companyId, type, NotificationChannel.Email);
         // SMS defaults carry a null subject. Because of that null check, an email type with a null
         // subject falls back to the caller's defaultSubject instead of rendering an empty one.
-        var subject = tmpl?.Subject != null ? RenderTemplate(tmpl.Value.Subject, values) : defaultSubject;
+        var subject = template?.Subject != null ? RenderTemplate(template.Value.Subject, values) : defaultSubject;
         // Only the body values are HTML-encoded, and the subject is rendered from the raw values
         // because it is plain text. If neither a stored nor a default template exists, the body is
         // an empty string, and callers still add a footer and send it.
-        var body = tmpl?.Body != null ? RenderTemplate(tmpl.Value.Body, HtmlEncodeValues(values)) : string.Empty;
+        var body = template?.Body != null ? RenderTemplate(template.Value.Body, HtmlEncodeValues(values)) : string.Empty;
         return (subject, body);
     }
 
@@ -790,8 +790,8 @@ public class NotificationService : INotificationService
         int companyId, NotificationType type,
         Dictionary<string, string> values, string defaultBody)
     {
-        var tmpl = await LoadTemplateAsync(companyId, type, NotificationChannel.Sms);
-        return tmpl?.Body != null ? RenderTemplate(tmpl.Value.Body, values) : defaultBody;
+        var template = await LoadTemplateAsync(companyId, type, NotificationChannel.Sms);
+        return template?.Body != null ? RenderTemplate(template.Value.Body, values) : defaultBody;
     }
 
     /// <summary>
