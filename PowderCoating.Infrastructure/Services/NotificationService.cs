@@ -99,12 +99,12 @@ public class NotificationService : INotificationService
 
             if (customer.NotifyByEmail && !string.IsNullOrWhiteSpace(customer.Email))
             {
-                var baseUrl2 = await GetBaseUrlAsync();
-                var values = BuildQuoteSentValues(companyName, customerName, quote, baseUrl2);
+                var baseUrl = await GetBaseUrlAsync();
+                var values = BuildQuoteSentValues(companyName, customerName, quote, baseUrl);
                 var (subject, htmlBody) = await GetRenderedEmailAsync(
                     quote.CompanyId, NotificationType.QuoteSent, values,
                     $"Your Quote {quote.QuoteNumber} from {companyName}");
-                htmlBody = AppendUnsubscribeFooterHtml(htmlBody, customer.UnsubscribeToken, company, baseUrl2);
+                htmlBody = AppendUnsubscribeFooterHtml(htmlBody, customer.UnsubscribeToken, company, baseUrl);
                 var plainText = StripHtml(htmlBody);
                 var (sent, error) = await _emailService.SendEmailAsync(
                     customer.Email, customerName, subject, plainText, htmlBody,
