@@ -1056,12 +1056,12 @@ public class NotificationService : INotificationService
 
             // Prospect naming here falls back straight to "Valued Customer" and does not use
             // ProspectCompanyName, unlike the quote-sent path.
-            var customerName = quote.Customer is { } c
-                ? GetCustomerDisplayName(c)
+            var customerName = quote.Customer is { } customer
+                ? GetCustomerDisplayName(customer)
                 : !string.IsNullOrWhiteSpace(quote.ProspectContactName) ? quote.ProspectContactName : "Valued Customer";
 
             var company = await _context.Companies.AsNoTracking()
-                .FirstOrDefaultAsync(c2 => c2.Id == quote.CompanyId && !c2.IsDeleted);
+                .FirstOrDefaultAsync(c => c.Id == quote.CompanyId && !c.IsDeleted);
             var companyName = company?.CompanyName ?? "Your Service Provider";
 
             var (replyToEmail, replyToName) = await GetEmailFromAsync(quote.CompanyId);
@@ -1087,7 +1087,7 @@ public class NotificationService : INotificationService
                 ? $"<tr><td style='padding:8px;border-bottom:1px solid #e5e7eb;color:#6b7280;'>Processing Fee</td><td style='padding:8px;border-bottom:1px solid #e5e7eb;'>{surchargePaid:C}</td></tr>"
                 : string.Empty;
 
-            var depBal = $"<strong style='color:{(balanceLeft > 0 ? "#dc2626" : "#16a34a")};'>{balanceLeft:C}</strong>";
+            var balanceLine = $"<strong style='color:{(balanceLeft > 0 ? "#dc2626" : "#16a34a")};'>{balanceLeft:C}</strong>";
             var body = $@"<div style='font-family:sans-serif;max-width:600px;margin:auto;'>
 <h2 style='color:#4f46e5;'>Deposit Received</h2>
 <p>Hi {System.Net.WebUtility.HtmlEncode(customerName)},</p>
@@ -1097,7 +1097,7 @@ public class NotificationService : INotificationService
   <tr><td style='padding:8px;border-bottom:1px solid #e5e7eb;color:#6b7280;'>Deposit Paid</td><td style='padding:8px;border-bottom:1px solid #e5e7eb;'><strong>{amountPaid:C}</strong></td></tr>
   {surchargeRow}
   <tr><td style='padding:8px;border-bottom:1px solid #e5e7eb;color:#6b7280;'>Reference</td><td style='padding:8px;border-bottom:1px solid #e5e7eb;font-family:monospace;font-size:12px;'>{System.Net.WebUtility.HtmlEncode(paymentIntentId)}</td></tr>
-  <tr><td style='padding:8px;color:#6b7280;'>Deposit Remaining</td><td style='padding:8px;'>{depBal}</td></tr>
+  <tr><td style='padding:8px;color:#6b7280;'>Deposit Remaining</td><td style='padding:8px;'>{balanceLine}</td></tr>
 </table>
 <p>{(balanceLeft > 0 ? "A remaining deposit balance is still outstanding." : "Your deposit is <strong>fully paid</strong>. We will be in touch to schedule your job.")}</p>
 <p style='color:#6b7280;font-size:14px;'>Thank you for your business,<br/><strong>{System.Net.WebUtility.HtmlEncode(companyName)}</strong></p>
