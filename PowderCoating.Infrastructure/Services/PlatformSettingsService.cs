@@ -15,25 +15,25 @@ namespace PowderCoating.Infrastructure.Services
         public async Task<string?> GetAsync(string key)
         {
             // Read-only lookup without tracking; an unknown key returns null.
-            var s = await _db.PlatformSettings.AsNoTracking().FirstOrDefaultAsync(s => s.Key == key);
-            return s?.Value;
+            var setting = await _db.PlatformSettings.AsNoTracking().FirstOrDefaultAsync(s => s.Key == key);
+            return setting?.Value;
         }
 
         public async Task SetAsync(string key, string value, string? updatedBy = null)
         {
             // Loaded with tracking so the value, timestamp and author changes below are saved by
             // SaveChangesAsync; an AsNoTracking read here would leave an existing row unchanged.
-            var s = await _db.PlatformSettings.FirstOrDefaultAsync(s => s.Key == key);
-            if (s == null)
+            var setting = await _db.PlatformSettings.FirstOrDefaultAsync(s => s.Key == key);
+            if (setting == null)
             {
                 // A missing key creates the row, so this method both inserts and updates;
                 // GroupName is not set on insert.
-                s = new PlatformSetting { Key = key };
-                _db.PlatformSettings.Add(s);
+                setting = new PlatformSetting { Key = key };
+                _db.PlatformSettings.Add(setting);
             }
-            s.Value = value;
-            s.UpdatedAt = DateTime.UtcNow;
-            s.UpdatedBy = updatedBy;
+            setting.Value = value;
+            setting.UpdatedAt = DateTime.UtcNow;
+            setting.UpdatedBy = updatedBy;
             await _db.SaveChangesAsync();
         }
 
