@@ -99,12 +99,12 @@ public class NotificationService : INotificationService
 
             if (customer.NotifyByEmail && !string.IsNullOrWhiteSpace(customer.Email))
             {
-                var baseUrl2 = await GetBaseUrlAsync();
-                var values = BuildQuoteSentValues(companyName, customerName, quote, baseUrl2);
+                var baseUrl = await GetBaseUrlAsync();
+                var values = BuildQuoteSentValues(companyName, customerName, quote, baseUrl);
                 var (subject, htmlBody) = await GetRenderedEmailAsync(
                     quote.CompanyId, NotificationType.QuoteSent, values,
                     $"Your Quote {quote.QuoteNumber} from {companyName}");
-                htmlBody = AppendUnsubscribeFooterHtml(htmlBody, customer.UnsubscribeToken, company, baseUrl2);
+                htmlBody = AppendUnsubscribeFooterHtml(htmlBody, customer.UnsubscribeToken, company, baseUrl);
                 var plainText = StripHtml(htmlBody);
                 var (sent, error) = await _emailService.SendEmailAsync(
                     customer.Email, customerName, subject, plainText, htmlBody,
@@ -737,7 +737,7 @@ public class NotificationService : INotificationService
     private async Task<(string Subject, string Body)?> LoadTemplateAsync(
         int companyId, NotificationType type, NotificationChannel channel)
     {
-        var tmpl = await _context.NotificationTemplates
+        var template = await _context.NotificationTemplates
             .AsNoTracking()
             .FirstOrDefaultAsync(t => t.CompanyId == companyId
                 && t.NotificationType == type
@@ -746,8 +746,8 @@ public class NotificationService : INotificationService
 
         // A stored template that is inactive falls back to the built-in default instead of
         // suppressing the email. A soft-deleted template is ignored in the same way.
-        if (tmpl != null && tmpl.IsActive)
-            return (tmpl.Subject, tmpl.Body);
+        if (template != null && template.IsActive)
+            return (template.Subject, template.Body);
 
         return DefaultTemplates.Get(type, channel);
     }
@@ -756,14 +756,14 @@ public class NotificationService : INotificationService
         int companyId, NotificationType type,
         Dictionary<string, string> values, string defaultSubject)
     {
-        var tmpl = await LoadTemplateAsync(companyId, type, NotificationChannel.Email);
+        var template = await LoadTemplateAsync(companyId, type, NotificationChannel.Email);
         // SMS defaults carry a null subject. Because of that null check, an email type with a null
         // subject falls back to the caller's defaultSubject instead of rendering an empty one.
-        var subject = tmpl?.Subject != null ? RenderTemplate(tmpl.Value.Subject, values) : defaultSubject;
+        var subject = template?.Subject != null ? RenderTemplate(template.Value.Subject, values) : defaultSubject;
         // Only the body values are HTML-encoded, and the subject is rendered from the raw values
         // because it is plain text. If neither a stored nor a default template exists, the body is
         // an empty string, and callers still add a footer and send it.
-        var body = tmpl?.Body != null ? RenderTemplate(tmpl.Value.Body, HtmlEncodeValues(values)) : string.Empty;
+        var body = template?.Body != null ? RenderTemplate(template.Value.Body, HtmlEncodeValues(values)) : string.Empty;
         return (subject, body);
     }
 
@@ -790,8 +790,8 @@ public class NotificationService : INotificationService
         int companyId, NotificationType type,
         Dictionary<string, string> values, string defaultBody)
     {
-        var tmpl = await LoadTemplateAsync(companyId, type, NotificationChannel.Sms);
-        return tmpl?.Body != null ? RenderTemplate(tmpl.Value.Body, values) : defaultBody;
+        var template = await LoadTemplateAsync(companyId, type, NotificationChannel.Sms);
+        return template?.Body != null ? RenderTemplate(template.Value.Body, values) : defaultBody;
     }
 
     /// <summary>
@@ -1056,12 +1056,12 @@ public class NotificationService : INotificationService
 
             // Prospect naming here falls back straight to "Valued Customer" and does not use
             // ProspectCompanyName, unlike the quote-sent path.
-            var customerName = quote.Customer is { } c
-                ? GetCustomerDisplayName(c)
+            var customerName = quote.Customer is { } customer
+                ? GetCustomerDisplayName(customer)
                 : !string.IsNullOrWhiteSpace(quote.ProspectContactName) ? quote.ProspectContactName : "Valued Customer";
 
             var company = await _context.Companies.AsNoTracking()
-                .FirstOrDefaultAsync(c2 => c2.Id == quote.CompanyId && !c2.IsDeleted);
+                .FirstOrDefaultAsync(c => c.Id == quote.CompanyId && !c.IsDeleted);
             var companyName = company?.CompanyName ?? "Your Service Provider";
 
             var (replyToEmail, replyToName) = await GetEmailFromAsync(quote.CompanyId);
@@ -1087,7 +1087,7 @@ public class NotificationService : INotificationService
                 ? $"<tr><td style='padding:8px;border-bottom:1px solid #e5e7eb;color:#6b7280;'>Processing Fee</td><td style='padding:8px;border-bottom:1px solid #e5e7eb;'>{surchargePaid:C}</td></tr>"
                 : string.Empty;
 
-            var depBal = $"<strong style='color:{(balanceLeft > 0 ? "#dc2626" : "#16a34a")};'>{balanceLeft:C}</strong>";
+            var balanceLine = $"<strong style='color:{(balanceLeft > 0 ? "#dc2626" : "#16a34a")};'>{balanceLeft:C}</strong>";
             var body = $@"<div style='font-family:sans-serif;max-width:600px;margin:auto;'>
 <h2 style='color:#4f46e5;'>Deposit Received</h2>
 <p>Hi {System.Net.WebUtility.HtmlEncode(customerName)},</p>
@@ -1097,7 +1097,7 @@ public class NotificationService : INotificationService
   <tr><td style='padding:8px;border-bottom:1px solid #e5e7eb;color:#6b7280;'>Deposit Paid</td><td style='padding:8px;border-bottom:1px solid #e5e7eb;'><strong>{amountPaid:C}</strong></td></tr>
   {surchargeRow}
   <tr><td style='padding:8px;border-bottom:1px solid #e5e7eb;color:#6b7280;'>Reference</td><td style='padding:8px;border-bottom:1px solid #e5e7eb;font-family:monospace;font-size:12px;'>{System.Net.WebUtility.HtmlEncode(paymentIntentId)}</td></tr>
-  <tr><td style='padding:8px;color:#6b7280;'>Deposit Remaining</td><td style='padding:8px;'>{depBal}</td></tr>
+  <tr><td style='padding:8px;color:#6b7280;'>Deposit Remaining</td><td style='padding:8px;'>{balanceLine}</td></tr>
 </table>
 <p>{(balanceLeft > 0 ? "A remaining deposit balance is still outstanding." : "Your deposit is <strong>fully paid</strong>. We will be in touch to schedule your job.")}</p>
 <p style='color:#6b7280;font-size:14px;'>Thank you for your business,<br/><strong>{System.Net.WebUtility.HtmlEncode(companyName)}</strong></p>
