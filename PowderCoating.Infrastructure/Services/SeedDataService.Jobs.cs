@@ -15,7 +15,7 @@ public partial class SeedDataService : ISeedDataService
     /// three lines from <see cref="JobLineSeed"/>. Returns how many were added, or 0 when the
     /// company already has jobs or lacks status lookups, priority lookups or customers.
     /// </summary>
-    private async Task<int> SeedJobsAsync(Core.Entities.Company company)
+    private async Task<int> SeedJobsAsync(Company company)
     {
         var existingCount = await _context.Set<Job>()
             .IgnoreQueryFilters()
@@ -112,7 +112,7 @@ public partial class SeedDataService : ISeedDataService
     /// <summary>
     /// Seeds job status history for a company with realistic progression patterns.
     /// </summary>
-    private async Task<int> SeedJobStatusHistoryAsync(Core.Entities.Company company)
+    private async Task<int> SeedJobStatusHistoryAsync(Company company)
     {
         // Check if job status history already exists for this company
         var existingHistory = await _context.Set<JobStatusHistory>()
@@ -273,7 +273,7 @@ public partial class SeedDataService : ISeedDataService
     /// Seeds the 16 job workflow statuses. SeedJobStatusHistoryAsync looks these up by StatusCode,
     /// so a code renamed here also has to be renamed in its workflow arrays.
     /// </summary>
-    private async Task<int> SeedJobStatusLookupsAsync(Core.Entities.Company company)
+    private async Task<int> SeedJobStatusLookupsAsync(Company company)
     {
         // Check if job status lookups already exist for this company to avoid duplicate key errors
         var existingCount = await _context.Set<JobStatusLookup>()
@@ -325,7 +325,7 @@ public partial class SeedDataService : ISeedDataService
     /// <summary>
     /// Seeds job priority lookups for a company.
     /// </summary>
-    private async Task<int> SeedJobPriorityLookupsAsync(Core.Entities.Company company)
+    private async Task<int> SeedJobPriorityLookupsAsync(Company company)
     {
         // Soft-deleted rows are not counted, but their codes are not inserted again below.
         var existingCount = await _context.Set<JobPriorityLookup>()
@@ -364,7 +364,7 @@ public partial class SeedDataService : ISeedDataService
     /// <summary>
     /// Seeds default quote status lookups for a company if they don't already exist.
     /// </summary>
-    private async Task<int> SeedQuoteStatusLookupsAsync(Core.Entities.Company company)
+    private async Task<int> SeedQuoteStatusLookupsAsync(Company company)
     {
         // Check if quote status lookups already exist for this company to avoid duplicate key errors
         var existingCount = await _context.Set<QuoteStatusLookup>()

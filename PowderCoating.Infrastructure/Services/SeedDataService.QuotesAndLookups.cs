@@ -284,8 +284,8 @@ public partial class SeedDataService : ISeedDataService
                 IsRushJob = (i % 12 == 0),
                 QuoteDate = quoteDate,
                 ExpirationDate = expirationDate,
-                SentDate = statusName == "DRAFT" ? (DateTime?)null : quoteDate.AddDays(1),
-                ApprovedDate = statusName == "APPROVED" ? quoteDate.AddDays(4) : (DateTime?)null,
+                SentDate = statusName == "DRAFT" ? null : quoteDate.AddDays(1),
+                ApprovedDate = statusName == "APPROVED" ? quoteDate.AddDays(4) : null,
                 ItemsSubtotal = subtotal,
                 SubTotal = subtotal,
                 DiscountPercent = discountPct,
@@ -324,7 +324,7 @@ public partial class SeedDataService : ISeedDataService
         // that are missing and the method is idempotent.
         var existingVersions = (await _context.ReleaseNotes.Select(r => r.Version).ToListAsync()).ToHashSet();
 
-        var notes = new List<Core.Entities.ReleaseNote>
+        var notes = new List<ReleaseNote>
         {
             new()
             {
