@@ -226,14 +226,12 @@ public partial class SeedDataService : ISeedDataService
             bill.BillNumber = $"{prefix}{billSeq:D3}";
             billSeq++;
 
-            var paymentForService = payment;
-
-            if (paymentForService != null)
+            if (payment != null)
             {
                 // Only bills that come with a payment take a payment number, so payment numbers
                 // are dense across paid bills only. Bill 4 is unpaid and consumes none, which
                 // makes the fifth bill with a payment (bill 6) BPMT-2503-005 rather than 006.
-                paymentForService.PaymentNumber = $"{pmtPfx}{pmtSeq:D3}";
+                payment.PaymentNumber = $"{pmtPfx}{pmtSeq:D3}";
                 pmtSeq++;
             }
 
@@ -241,7 +239,7 @@ public partial class SeedDataService : ISeedDataService
             // The third argument is passed as null! to satisfy the constructor's non-null type, so
             // this call depends on CreateBillAsync not touching that dependency.
             var billService = new BillService(_context, TenantContext.CompanySettings, null!);
-            var created = await billService.CreateBillAsync(bill, paymentForService, company.Id);
+            var created = await billService.CreateBillAsync(bill, payment, company.Id);
             // Counts every call that returns, so the result is the number of bills created. If
             // CreateBillAsync throws, the exception propagates and nothing is returned.
             seeded++;
