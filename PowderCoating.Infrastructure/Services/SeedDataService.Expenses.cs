@@ -95,9 +95,9 @@ public partial class SeedDataService : ISeedDataService
         await SeedExpenseAsync(now.AddDays(-2), null, office ?? defaultCat, cardAccount, CoreEnums.PaymentMethod.CreditDebitCard, 29.00m, "QuickBooks subscription — monthly");
 
         // Office supplies — linked to a vendor
-        var v1 = vendors.FirstOrDefault();
-        await SeedExpenseAsync(now.AddDays(-75), v1?.Id, officeCat, cardAccount, CoreEnums.PaymentMethod.CreditDebitCard, 63.40m, "Office supplies — printer paper, labels, pens");
-        await SeedExpenseAsync(now.AddDays(-8), v1?.Id, officeCat, cardAccount, CoreEnums.PaymentMethod.CreditDebitCard, 47.83m, "Office supplies — printer paper, pens, labels");
+        var officeVendor = vendors.FirstOrDefault();
+        await SeedExpenseAsync(now.AddDays(-75), officeVendor?.Id, officeCat, cardAccount, CoreEnums.PaymentMethod.CreditDebitCard, 63.40m, "Office supplies — printer paper, labels, pens");
+        await SeedExpenseAsync(now.AddDays(-8), officeVendor?.Id, officeCat, cardAccount, CoreEnums.PaymentMethod.CreditDebitCard, 47.83m, "Office supplies — printer paper, pens, labels");
 
         // Card processing fees
         await SeedExpenseAsync(now.AddDays(-85), null, cardFees ?? defaultCat, bank, CoreEnums.PaymentMethod.BankTransferACH, 28.50m, "Monthly card processing fees");
