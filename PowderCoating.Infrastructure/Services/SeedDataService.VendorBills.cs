@@ -229,8 +229,8 @@ public partial class SeedDataService : ISeedDataService
             if (payment != null)
             {
                 // Only bills that come with a payment take a payment number, so payment numbers
-                // are dense across paid bills only. Bill 4 is unpaid and consumes none, which
-                // makes the fifth bill with a payment (bill 6) BPMT-2503-005 rather than 006.
+                // are dense across paid bills only. Bills 4 and 5 are unpaid and consume none, which
+                // makes the fourth bill with a payment (bill 6) BPMT-2503-004 rather than 006.
                 payment.PaymentNumber = $"{pmtPfx}{pmtSeq:D3}";
                 pmtSeq++;
             }
