@@ -32,7 +32,7 @@ public partial class SeedDataService : ISeedDataService
         if (jobs.Count == 0) return 0;
 
         // Any of these lookups may return null when the chart of accounts lacks that number or
-        // subtype; the nulls are passed on to MakeAsync as they are.
+        // subtype; the nulls are passed on to CreateDemoInvoiceAsync as they are.
         var revenueAcct = await _context.Set<Account>().IgnoreQueryFilters()
             .FirstOrDefaultAsync(a => a.CompanyId == company.Id && a.AccountNumber == "4000" && !a.IsDeleted);
         // The result of this query is discarded.
@@ -58,10 +58,10 @@ public partial class SeedDataService : ISeedDataService
             // Jobs are reused round-robin, so with fewer than 26 jobs some jobs back several
             // invoices; with 3 jobs, invoice 4 reuses the first job again.
             var job = jobs[ji % jobs.Count]; ji++;
-            await MakeAsync(company.Id, job.CustomerId, job, stat, daysAgo, payDays,
+            await CreateDemoInvoiceAsync(company.Id, job.CustomerId, job, stat, daysAgo, payDays,
                 $"{pfx}{seq++:D4}", tax, terms, notes, revenueAcct, checkingAcct, salesTaxAcct,
                 preparedBy, pm, reference);
-            // Counted only after MakeAsync completes, so an exception stops seeding and nothing is
+            // Counted only after CreateDemoInvoiceAsync completes, so an exception stops seeding and nothing is
             // returned.
             seeded++;
         }
@@ -111,7 +111,7 @@ public partial class SeedDataService : ISeedDataService
     /// price when it has none), tax is <paramref name="taxPercent"/> percent of the subtotal, a Paid
     /// invoice gets one payment for its total and a PartiallyPaid one a payment for half of it.
     /// </summary>
-    private async Task MakeAsync(int companyId, int customerId, Job job, InvoiceStatus status, int daysAgo, int payDays,
+    private async Task CreateDemoInvoiceAsync(int companyId, int customerId, Job job, InvoiceStatus status, int daysAgo, int payDays,
         string invoiceNumber, decimal taxPercent, string terms, string? notes, Account? revenueAccount,
         Account? checkingAccount, Account? salesTaxAccount, ApplicationUser? preparedBy,
         PaymentMethod paymentMethod, string? reference)
