@@ -151,9 +151,9 @@ public partial class SeedDataService : ISeedDataService
 
     /// <summary>
     /// Palette entry for a color index, wrapped into 0..8: (ColorName, MaskingRequired,
-    /// FineBlasting, LaborMinutes, UnitPrice). Indices outside 0..7 fall back to Flat Black.
+    /// FineBlasting, LaborMinutes, SurfaceAreaSqFt). Indices outside 0..7 fall back to Flat Black.
     /// </summary>
-    internal static (string ColorName, bool MaskingRequired, bool FineBlasting, int LaborMinutes, decimal UnitPrice) ColorPaletteSeed(int i) => (i % 9) switch
+    internal static (string ColorName, bool MaskingRequired, bool FineBlasting, int LaborMinutes, decimal SurfaceAreaSqFt) ColorPaletteSeed(int i) => (i % 9) switch
     {
         0 => ("Matte Black", true, false, 45, 12.0m),
         1 => ("Gloss White", false, false, 30, 8.5m),
@@ -192,6 +192,6 @@ public partial class SeedDataService : ISeedDataService
     internal static (string, bool, bool, int, decimal) GetQuoteItemSpec(int i)
     {
         var spec = ColorPaletteSeed(i);
-        return (spec.ColorName, spec.FineBlasting, spec.MaskingRequired, spec.LaborMinutes, spec.UnitPrice);
+        return (spec.ColorName, spec.FineBlasting, spec.MaskingRequired, spec.LaborMinutes, spec.SurfaceAreaSqFt);
     }
 }
